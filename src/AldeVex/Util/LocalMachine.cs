@@ -1,0 +1,18 @@
+namespace AldeVex.Util
+{
+	//---------------------------------------------------------------------
+	using System.Management;
+	
+	/// <summary>
+	/// Summary description for LocalMachine.
+	/// </summary>
+	public class LocalMachine
+	{
+		public static ulong GetFreeSpaceOnVolume(string volume)
+		{
+			string managementID = "Win32_LogicalDisk.DeviceID='" + volume +"'";
+			ManagementObject mo = new ManagementObject(managementID);
+			return (ulong)mo.Properties["FreeSpace"].Value;
+		}
+	}
+}

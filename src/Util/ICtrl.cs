@@ -1,0 +1,4 @@
+namespace Util
+{
+	public delegate bool AtomicOperation(object input, ref object result);
+}

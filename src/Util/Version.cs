@@ -1,0 +1,24 @@
+using System;
+using System.Reflection;
+
+namespace Util
+{
+	public class Version
+	{
+		public Version()
+		{
+		}
+
+		public static System.Version CurrentVersion
+		{
+			get
+			{
+				// This is the assembly version of the assembly holding this class, not of the
+				// calling application.
+				System.Version version = Assembly.GetAssembly(typeof(Version)).GetName().Version;
+				
+				return version;
+			}
+		}
+	}
+}
