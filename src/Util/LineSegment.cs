@@ -28,6 +28,21 @@ namespace Util
 			Initialize();
 		}
 
+		private void Initialize()
+		{
+			double dx = mEndPoint.X - mStartPoint.X;
+			double dy = mEndPoint.Y - mStartPoint.Y;
+
+			mCenter            = new PointF((mStartPoint.X + mEndPoint.X) / 2f, (mStartPoint.Y + mEndPoint.Y) / 2f);
+			mLength            = PointOperations.Distance(mStartPoint, mEndPoint);
+			mDirectionInDegree = Math.Atan2(dy, dx) * 180 / Math.PI;
+
+			// normalized so that ax+by+c is the signed distance from the line
+			mA = -dy / mLength;
+			mB = dx / mLength;
+			mC = -(mA * mStartPoint.X + mB * mStartPoint.Y);
+		}
+
 		public double GetLineDistance(PointF point)
 		{
 			return mA * point.X + mB * point.Y + mC;

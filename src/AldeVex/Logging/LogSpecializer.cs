@@ -52,13 +52,13 @@ namespace AldeVex.Logging {
     private static void HookupConfigurationEvents() {
       // Shutdown stays hooked in UnhookConfigurationEvents so the flag is still set.
       rootHierarchy.ShutdownEvent += rootHierarchy_ShutdownEvent;
-      rootHierarchy.ConfigurationChangedEvent += rootHierarchy_ConfigurationChangedEvent;
-      rootHierarchy.ConfigurationResetEvent += rootHierarchy_ConfigurationResetEvent;
+      rootHierarchy.ConfigurationChanged += rootHierarchy_ConfigurationChangedEvent;
+      rootHierarchy.ConfigurationReset += rootHierarchy_ConfigurationResetEvent;
     }
 
     private static void UnhookConfigurationEvents() {
-      rootHierarchy.ConfigurationChangedEvent -= rootHierarchy_ConfigurationChangedEvent;
-      rootHierarchy.ConfigurationResetEvent -= rootHierarchy_ConfigurationResetEvent;
+      rootHierarchy.ConfigurationChanged -= rootHierarchy_ConfigurationChangedEvent;
+      rootHierarchy.ConfigurationReset -= rootHierarchy_ConfigurationResetEvent;
     }
 
     private static void rootHierarchy_ConfigurationChangedEvent(object sender, EventArgs e) {

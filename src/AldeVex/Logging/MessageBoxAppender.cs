@@ -2,7 +2,7 @@ using System.Windows.Forms;
 
 using log4net.Appender;
 using log4net.Layout;
-using log4net.spi;
+using log4net.Core;
 using log4net.Util;
 
 namespace AldeVex.Logging {

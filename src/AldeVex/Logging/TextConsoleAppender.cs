@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using log4net.Appender;
 using log4net.Layout;
-using log4net.spi;
+using log4net.Core;
 using log4net.Util;
 
 using AldeVex.Tools;
@@ -46,7 +46,7 @@ namespace AldeVex.Logging {
     /// Order matters: stop the queue first so no text is delivered to a disposed form, then close
     /// the form so the thread's ShowDialog returns and Join can finish.
     /// </summary>
-    public override void OnClose() {
+    protected override void OnClose() {
       try {
         if (messages != null) {
           messages.Dispose();

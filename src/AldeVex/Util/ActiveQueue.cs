@@ -100,7 +100,7 @@ namespace AldeVex.Util
             // backlog raises it once. The count is read again for the handler and may have changed
             // in between.
             ThresholdDetector.Transition t = this.mThreshDetector.DetectTransition (this.mBlockingQueue.Count);
-            if (t == ThresholdDetector.Transition.ExceededThreshold && ThresholdExceeded != null)
+            if (t == ThresholdDetector.Transition.Exceeded && ThresholdExceeded != null)
                 ThresholdExceeded (this, this.mBlockingQueue.Count);
 		}
 
