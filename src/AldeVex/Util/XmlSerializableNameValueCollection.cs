@@ -67,6 +67,7 @@ namespace AldeVex.Util
         {
             if (reader.IsEmptyElement)
             {
+                reader.Read();
                 return;
             }
             
