@@ -197,7 +197,7 @@ namespace AldeVex.Licensing.Provider
 
 			StringBuilder result = new StringBuilder(DefaultOutputBufferSize);
 
-			int svrRes = SafeNet.SLM.VLSgetContactServer(result, result.MaxCapacity);
+			int svrRes = SafeNet.SLM.VLSgetContactServer(result, result.Capacity);
 
 			// Status 4 is treated as no contact server set and yields null instead of an
 			// exception.
@@ -230,7 +230,7 @@ namespace AldeVex.Licensing.Provider
 
 			StringBuilder result = new StringBuilder(DefaultOutputBufferSize);
 
-			CheckStatus(SafeNet.SLM.VLSdiscover(feature, version, null, result.MaxCapacity, result, 0, null), "Failed to discover servers");
+			CheckStatus(SafeNet.SLM.VLSdiscover(feature, version, null, result.Capacity, result, 0, null), "Failed to discover servers");
 
 			// The server list comes back as one colon-separated string, e.g. "srvA:srvB" gives two
 			// entries; an empty result gives one empty string.
@@ -406,7 +406,7 @@ namespace AldeVex.Licensing.Provider
             // Any failure here goes through CheckStatus, which builds a SentinelLMException and so
             // calls GetMessage again.
             CheckStatus(
-                SafeNet.SLM.LSGetMessage(handle, (int)status, message, (uint)message.MaxCapacity),
+                SafeNet.SLM.LSGetMessage(handle, (int)status, message, (uint)message.Capacity),
                 "Failed to get error message for Status Code " + status);
 
             return message.ToString();
