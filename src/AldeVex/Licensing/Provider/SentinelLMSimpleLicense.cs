@@ -70,8 +70,10 @@ namespace AldeVex.Licensing.Provider
 				// nothing held.
 				SentinelLM.Request(licenseInfo.FeatureName, licenseInfo.FeatureVersion, out handle);
 			} 
-			catch (SentinelLMException e)
+			catch (LicenseException le)
 			{
+				// SentinelLM reports every failure as a LicenseException around its SentinelLMException.
+				SentinelLMException e = (SentinelLMException)le.InnerException;
                 log.Error("Request failed for " + licenseInfo.ToString(), e);
 
                 // Attaches feature, version and the known servers to the exception before
