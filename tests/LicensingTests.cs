@@ -22,9 +22,7 @@ namespace Foundation.Tests
             {
                 if (m.Mode == "VendorDefined") continue;
                 string server = LicenseBase.GetGlobalLicenseServer();
-                // Activator.CreateInstance wraps what the licence constructor throws.
-                var e = Assert.Throws<TargetInvocationException>(() => LicenseBase.CreateLicense(m.Application, m.Mode));
-                var le = Assert.IsType<LicenseException>(e.InnerException);
+                var le = Assert.Throws<LicenseException>(() => LicenseBase.CreateLicense(m.Application, m.Mode));
                 Assert.Equal(LicenseException.ErrorType.NO_LICENSES_AVAILABLE, le.ErrorCode);
                 Assert.StartsWith("No licenses are available: SentinelLM 7.3 Failed to acquire license", le.Message);
                 Assert.False(string.IsNullOrEmpty(Provider(le).Feature));
@@ -36,8 +34,7 @@ namespace Foundation.Tests
         [Fact]
         public void VendorSpecificLicenceRequestsTheVendorModeAsFeature()
         {
-            var e = Assert.Throws<TargetInvocationException>(() => LicenseBase.CreateLicenseVendorSpecific("VEW Sensor", "Standard", "OVvendor"));
-            var p = Provider(Assert.IsType<LicenseException>(e.InnerException));
+            var p = Provider(Assert.Throws<LicenseException>(() => LicenseBase.CreateLicenseVendorSpecific("VEW Sensor", "Standard", "OVvendor")));
             Assert.Equal("OVvendor", p.Feature);
             Assert.Equal("00", p.Version);
         }

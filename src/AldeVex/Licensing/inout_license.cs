@@ -59,6 +59,9 @@ namespace AldeVex.Licensing
 			} catch (Exception e)
 			{
 				log.Error(String.Format("Failed to create {0} {1} license", application, mode), e);
+				// A refusal in the licence's constructor reaches here wrapped by Activator.
+				if (e is System.Reflection.TargetInvocationException)
+					System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
 				throw;
 			}
 
@@ -89,6 +92,9 @@ namespace AldeVex.Licensing
 			catch (Exception e)
 			{
 				log.Error(String.Format("Failed to create {0} {1} license", application, mode), e);
+				// A refusal in the licence's constructor reaches here wrapped by Activator.
+				if (e is System.Reflection.TargetInvocationException)
+					System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
 				throw;
 			}
 
