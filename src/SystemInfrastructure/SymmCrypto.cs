@@ -65,8 +65,8 @@ namespace SystemInfrastructure
 					sTemp=Key.Substring(0,mobjCryptoService.LegalKeySizes[0].MaxSize/8);
 
 				}
-				else if(bitLength<lessSize)
-				{     //key is too short, pad it up to the smallest legal size.
+				else
+				{     //key is shorter than the max, pad it up to the next legal size.
 					if (mobjCryptoService.LegalKeySizes[0].SkipSize==0) 
 					{
 						sTemp = Key.PadRight(lessSize/8, ' ');
@@ -95,8 +95,8 @@ namespace SystemInfrastructure
 				{  //key is too much longer, just return the legal max.
 					sTemp=Key.Substring(0,mobjCryptoService.LegalBlockSizes[0].MaxSize/8);
 				}
-				else if(Key.Length * 8 < lessSize)
-				{     //key is too short, pad it up to the smallest legal size.
+				else
+				{     //key is shorter than the max, pad it up to the next legal size.
 					if (mobjCryptoService.LegalBlockSizes[0].SkipSize==0) 
 					{
 						sTemp = Key.PadRight(lessSize/8, ' ');
