@@ -15,7 +15,6 @@ namespace SystemInfrastructure
 		public DataEncryption(string password)
 		{
 			mPassword = password;
-			objCrypto = new SymmCrypto(EncryptionType);
 
 		}
 
@@ -85,7 +84,7 @@ namespace SystemInfrastructure
 			if (!PerformEncryption)
 				return Source;
 
-			string enc = objCrypto.Encrypting(Source, mPassword);
+			string enc = new SymmCrypto(EncryptionType).Encrypting(Source, mPassword);
 			
 			int encLength = enc.Length;
 			if (encLength > 0)
@@ -101,7 +100,7 @@ namespace SystemInfrastructure
 			if (!PerformEncryption)
 				return Source;
 
-			string dec = objCrypto.Decrypting(Source, mPassword);
+			string dec = new SymmCrypto(EncryptionType).Decrypting(Source, mPassword);
 			
 			int decLength = dec.Length;
 			if (decLength > 0)
@@ -115,7 +114,6 @@ namespace SystemInfrastructure
 
 			
 		private string mPassword;
-		private SymmCrypto objCrypto;
 		static int mHashInt = 0x2d50;
 		
 	}
