@@ -246,24 +246,13 @@ namespace Util
             CheckValidTime("dateTime", dateTime.TimeOfDay);
             DateTime localTime = dateTime.ToLocalTime();
             WeeklyTimeBlock[] nonWrappingArray = GetNonWrappingWeeklyTimeBlocks(this);
-            if (nonWrappingArray.Length > 1)
-            {
-                foreach (WeeklyTimeBlock wtb in nonWrappingArray)
-                {
-                    if (wtb.Contains(dateTime))
-                    {
-                        log.Debug(string.Format("Schedule:\n{0}\nContains {1}", ToString(), dateTime.ToString("yyyyMMdd.HHmmss.fff")));
-                        return true;
-                    }
-                }
-            }
-            else
+            // Each part is tested here as it stands: splitting a part again (a Sunday 00:00 to
+            // 00:00 part counts as wrapping) would recurse without end.
+            foreach (WeeklyTimeBlock wtb in nonWrappingArray)
             {
 
                 DayOfWeek currentDay = localTime.DayOfWeek;
                 TimeSpan currentTimeOfDay = localTime.TimeOfDay;
-
-                WeeklyTimeBlock wtb = nonWrappingArray[0];
 
                 if (currentDay > wtb.startDay && currentDay < wtb.endDay)
                 {
