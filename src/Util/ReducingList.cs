@@ -286,6 +286,7 @@ namespace Util
 		public ReducingList Clone()
 		{
 			ReducingList newList = new ReducingList( mReducer );
+			newList.MaxElements = mMaxElements;
 			// This copies element references into the new list's storage without going through
 			// OnInsert.
 			newList.InnerList.AddRange( InnerList );
@@ -322,6 +323,13 @@ namespace Util
 		/// <param name="obj">Element to insert.</param>
 		public void Insert( int index, IComparable obj )
 		{
+			// An index equal to Count appends; on a full list OnInsert drops the oldest element
+			// first, after which that index would lie past the end.
+			if ( index == Count )
+			{
+				List.Add( obj );
+				return;
+			}
 			List.Insert( index, obj );
 		}
 		/// <summary>
