@@ -36,7 +36,7 @@ namespace SystemInfrastructure
 		}
 
 		/// <summary>
-		/// Reads the whole source in one block instead of byte by byte.
+		/// Copies the source in blocks instead of byte by byte.
 		/// </summary>
 		public bool UseBlockCompression = true;
 		public FileCompressor(Compression.CompressionType sourceType, Compression.CompressionType targetType)
@@ -59,10 +59,7 @@ namespace SystemInfrastructure
 			
 			if(UseBlockCompression)
 			{
-				int length = (int)source.Length;
-				byte[] data = new byte[length];
-				source.Read(data,0,length);
-				target.Write(data,0,data.Length);
+				source.CopyTo(target);
 			}
 			else
 			{				
