@@ -28,7 +28,7 @@ namespace InOut
 			// Reopening closes any stream already open, so only one file is written at a time.
 			Close();
 			if (compress) mStream = SystemInfrastructure.Compression.OpenWrite(filename);
-			else	mStream = File.OpenWrite(filename);
+			else	mStream = File.Create(filename);
 		}
 
 		public void Close()

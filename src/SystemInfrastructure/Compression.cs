@@ -117,7 +117,7 @@ namespace SystemInfrastructure
 		/// <returns></returns>
 		public static Stream OpenWrite(string path)
 		{
-			return GetCompressorStream(DefaultCompressionType, File.OpenWrite(path));
+			return GetCompressorStream(DefaultCompressionType, File.Create(path));
 		}
 		/// <summary>
 		/// Attempts to determine correct source type automatically, and returns a 
@@ -142,7 +142,7 @@ namespace SystemInfrastructure
 		/// <returns></returns>
 		public static Stream OpenWrite(string path, CompressionType type)
 		{
-			return GetCompressorStream(type, File.OpenWrite(path));
+			return GetCompressorStream(type, File.Create(path));
 		}
 
 		/// <summary>
