@@ -86,7 +86,7 @@ namespace SystemInfrastructure
 		{
 			foreach(CompressionType type in Enum.GetValues(typeof(CompressionType)))
 			{
-				Stream rs;
+				Stream rs, fs = null;
 				if(type == CompressionType.Raw || type == CompressionType.Unknown) 
 					continue;
 
@@ -94,7 +94,8 @@ namespace SystemInfrastructure
 
 				try
 				{		
-					rs = OpenRead(path,type);
+					fs = File.OpenRead(path);
+					rs = GetDecompressorStream(type, fs);
 					byte[] buffer = new byte[DetectionBuffer];
 					rs.Read(buffer, 0, DetectionBuffer);
 					rs.Close();
@@ -103,6 +104,10 @@ namespace SystemInfrastructure
 				}
 				catch(Exception)
 				{}
+				finally
+				{
+					if(fs != null) fs.Close();
+				}
 
 				if(good)
 					return type;
