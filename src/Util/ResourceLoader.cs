@@ -110,9 +110,9 @@ namespace Util
 						obj = ExtractFileFromAssembly (name,mResourceAssembly, kindOfFile);
 					}
 
-					// A null result is cached too, so a missing resource is looked up only once;
-					// later calls throw immediately from the cached null.
-					mResourceMap.Add (name, obj);
+					// A missing resource is stored as null, so a later call looks it up again and
+					// throws below each time.
+					mResourceMap[name] = obj;
 				}
 			}
 

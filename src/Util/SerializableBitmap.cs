@@ -184,7 +184,7 @@ namespace Util
             
             if (data.Length < 4)
             {
-                throw new ArgumentException("data", "source string is too short to Base64 decode");
+                throw new ArgumentException("source string is too short to Base64 decode", "data");
             }
 
             Bitmap bitmap = FromByteArray(Convert.FromBase64String(data));

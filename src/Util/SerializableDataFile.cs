@@ -41,7 +41,7 @@ namespace Util
 
             if (data.Length < 4)
             {
-                throw new ArgumentException("data", "source string is too short to Base64 decode");
+                throw new ArgumentException("source string is too short to Base64 decode", "data");
             }
 
             mFileData = Convert.FromBase64String(data);
@@ -128,7 +128,7 @@ namespace Util
         /// <param name="reader">reader</param>
         public void ReadXml(XmlReader reader)
         {
-            mFileData = Convert.FromBase64String(reader.ReadString());
+            mFileData = Convert.FromBase64String(reader.ReadElementString());
         }
          /// <summary>
          /// Write to an XmlWriter
