@@ -272,7 +272,7 @@ namespace Util
     public static void SaveSnapShots(ArrayList snapshots, string user_path)
     {
       // A null or empty user_path falls back to this folder. Files are numbered by list position,
-      // so the third snapshot becomes path\SnapShot2.jpg.
+      // so the third snapshot becomes SnapShot2.jpg in that folder.
       string path = "C:\\temp";
       if (user_path != null && user_path != "")
       {
@@ -281,7 +281,7 @@ namespace Util
       long co = 0;
       foreach (SnapShot snap in snapshots)
       {
-        string outs = path + "\\SnapShot" + co.ToString() + ".jpg";
+        string outs = System.IO.Path.Combine(path, "SnapShot" + co.ToString() + ".jpg");
         // An existing file with the same name is deleted first, so each run replaces the earlier
         // output.
         if (System.IO.File.Exists(outs))
