@@ -30,14 +30,15 @@ namespace AldeVex.Logging {
       if (formThread == null) {
         formThread = new Thread(FormProc);
         formThread.Name = GetType().Name + " - " + Caption;
+        // Subscribed before the thread starts: the queue already runs and drops what no handler
+        // takes.
+        messages.ObjectDequeued += new ActiveQueue.ObjectAvailableHandler(messages_ObjectDequeued);
         formThread.Start();
       }
     }
 
     public void FormProc() {
       form.Text = this.Caption;
-      // The handler runs on the queue's thread and writes into the form.
-      messages.ObjectDequeued += new ActiveQueue.ObjectAvailableHandler(messages_ObjectDequeued);
       // ShowDialog keeps this thread alive until the form closes.
       form.ShowDialog();
     }
@@ -53,6 +54,9 @@ namespace AldeVex.Logging {
           messages = null;
         }
         if (form != null) {
+          // The form belongs to its thread; hidden from another one, Mono waits for it forever.
+          if (form.InvokeRequired)
+            form.Invoke(new MethodInvoker(form.Close));
           form.Hide();
           form.Dispose();
           form = null;
