@@ -94,10 +94,10 @@ namespace AldeVex.Tools
             // When text gets too long, chop some off the front
             if (richTextBox1.TextLength + expectedSize >= richTextBox1.MaxLength)
             {
-                // Only expectedSize characters come off the front, not the whole overflow. If the
-                // box is already well past MaxLength, a single call may still leave it over. This
-                // assigns plain text, so any existing formatting is lost.
-                richTextBox1.Text = richTextBox1.Text.Substring(expectedSize, richTextBox1.Text.Length - expectedSize);
+                // Only expectedSize characters (or all there is) come off the front, not the whole
+                // overflow. If the box is already well past MaxLength, a single call may still
+                // leave it over. This assigns plain text, so any existing formatting is lost.
+                richTextBox1.Text = richTextBox1.Text.Substring(Math.Min(expectedSize, richTextBox1.Text.Length));
             }
 
     		// Text is appended after trimming, so the newest output is always kept and the oldest
@@ -339,7 +339,7 @@ namespace AldeVex.Tools
             // 
             // wordWrapMenu
             // 
-            this.wordWrapMenu.Checked = true;
+            this.wordWrapMenu.Checked = false;
             this.wordWrapMenu.Index = 5;
             this.wordWrapMenu.Text = "&Word wrap";
             this.wordWrapMenu.Click += new System.EventHandler(this.wordWrapMenu_Click);
@@ -480,9 +480,7 @@ namespace AldeVex.Tools
         #endregion
 
         private void wordWrapMenu_Click(object sender, System.EventArgs e) {
-            // The menu check mark is the only state kept, and WordWrap mirrors it. The designer
-            // starts the mark checked while the box starts with WordWrap off, so the first click
-            // turns the mark off and leaves wrapping off.
+            // The menu check mark is the only state kept, and WordWrap mirrors it; both start off.
             wordWrapMenu.Checked = !wordWrapMenu.Checked;
             WordWrap = wordWrapMenu.Checked;
         }
