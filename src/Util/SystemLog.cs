@@ -350,10 +350,10 @@ namespace Util
         {
             base.Initialize(name);
 
-            string fileName = string.Format("{0}\\{1}-{2}.log",
-                                            Path.GetTempPath(),
-                                            Name,
-                                            DateTime.Now.ToString("yyyyMMdd.HHmmss.fff"));
+            string fileName = Path.Combine(Path.GetTempPath(),
+                                           string.Format("{0}-{1}.log",
+                                                         Name,
+                                                         DateTime.Now.ToString("yyyyMMdd.HHmmss.fff")));
 
             // OpenOrCreate does not truncate. Writes start at offset zero, so an existing file of
             // the same name would be overwritten from its start.

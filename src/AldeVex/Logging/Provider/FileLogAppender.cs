@@ -33,7 +33,7 @@ namespace AldeVex.Logging.Provider
             }
             // The timestamp and process id keep concurrent processes and restarts from sharing a
             // file.
-            mFilePath = String.Format("{0}\\{1}-{2}-{3}.log", Path.GetTempPath(), appName, System.DateTime.Now.ToString("yyyyMMdd.HHmmss.fff"), pid);
+            mFilePath = Path.Combine(Path.GetTempPath(), String.Format("{0}-{1}-{2}.log", appName, System.DateTime.Now.ToString("yyyyMMdd.HHmmss.fff"), pid));
 
             // OpenOrCreate does not truncate, so if the file already exists, the start of it is
             // overwritten.
