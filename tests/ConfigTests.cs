@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
+using System.Xml;
 using AldeVex.Configuration;
 using Util;
 using Xunit;
@@ -103,6 +105,26 @@ namespace Foundation.Tests
 			Assert.DoesNotContain("SampleConfig", text);
 			Assert.DoesNotContain("appSettings", text);
 			Assert.Throws<ApplicationException>(() => new ConfigurationUpdater(file + ".missing"));
+		}
+
+		[Fact]
+		public void ConfigurationUpdaterRemovesByKeyOrSectionNameOnly()
+		{
+			File.WriteAllText(file, "<configuration><configSections><section name='primary' type='t'/><section name='backup' type='primary'/></configSections>"
+				+ "<add key='primary' value='red'/><add key='backup' value='primary'/>"
+				+ "<appSettings><add key='primary' value='red'/><add key='backup' value='primary'/><add key='colour' value='blue'/></appSettings></configuration>");
+			ConfigurationUpdater updater = new ConfigurationUpdater(file);
+			updater.RemoveConfigSection("primary");
+			updater.RemoveKeyValueSetting("primary");
+			updater.RemoveKeyValueSettingFromDictionary("appSettings", "primary");
+			updater.Save();
+
+			XmlDocument doc = new XmlDocument();
+			doc.Load(file);
+			Func<string, string> names = path => string.Join(",", doc.SelectNodes(path).Cast<XmlNode>().Select(n => n.Value));
+			Assert.Equal("backup", names("configuration/configSections/section/@name"));
+			Assert.Equal("backup", names("configuration/add/@key"));
+			Assert.Equal("backup,colour", names("configuration/appSettings/add/@key"));
 		}
 
 		[Fact]

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Threading;
 using AldeVex.IO;
 using AldeVex.Util;
 using InOut;
@@ -105,6 +106,35 @@ namespace Foundation.Tests
                 reaper.ReapAllFIles();
             }
             Assert.False(File.Exists(kept));
+        }
+
+        [Fact]
+        public void FileReaperTimedPassDeletesEveryDueFile()
+        {
+            ManualResetEvent added = new ManualResetEvent(false), passed = new ManualResetEvent(false);
+            AldeVex.Logging.Log4NetAdapter log = new AldeVex.Logging.Log4NetAdapter();
+            // The first pass waits until the files are in; the "END" line tells that it is over.
+            log.NewLogEntry += (source, message) =>
+            {
+                if (message.StartsWith("BEGIN: Locking")) added.WaitOne();
+                else if (message.StartsWith("END: Done")) passed.Set();
+            };
+            FileReaper reaper = new FileReaper(log);
+            try
+            {
+                string young = Make("young1", 1, 0);
+                reaper.AddFile(Make("old1", 1, 0), DateTime.Now.AddMinutes(-3));
+                reaper.AddFile(young, DateTime.Now.AddMinutes(2));
+                reaper.AddFile(Make("old3", 1, 0), DateTime.Now.AddMinutes(-3));
+                added.Set();
+                Assert.True(passed.WaitOne(10000));
+                Assert.Equal(new[] { young }, Directory.GetFiles(dir));
+            }
+            finally
+            {
+                added.Set();
+                reaper.ReapAllFIles();
+            }
         }
 
         private static string Names(FileInfo[] files)

@@ -226,6 +226,29 @@ namespace Foundation.Tests
         }
 
         [Fact]
+        public void EventLogOutputsWriteUnderTheirNames()
+        {
+            string store = Tmp + Guid.NewGuid(), name = "Sys" + Guid.NewGuid().ToString("N"), app = "App" + Guid.NewGuid().ToString("N");
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + store);
+            try
+            {
+                SystemLog.Custom(name, AppenderType.SYSTEM_EVENT).WriteLine("src", "m {0}", 1);
+                Assert.Equal("src: m 1", new EventLog(name).Entries.Cast<EventLogEntry>().Single().Message);
+
+                ConfigureLog4Net("<appender name='E' type='log4net.Appender.EventLogAppender'><layout type='log4net.Layout.PatternLayout'><conversionPattern value='%message'/></layout></appender>", "E");
+                new EventLogAppenderSpecializer().Specialize("", "E", app);
+                LogManager.GetLogger("s").Info("hi");
+                Assert.Equal("hi", new EventLog("Application").Entries.Cast<EventLogEntry>().Single(e => e.Source == app).Message);
+            }
+            finally
+            {
+                LogManager.GetRepository().ResetConfiguration();
+                Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", null);
+                if (Directory.Exists(store)) Directory.Delete(store, true);
+            }
+        }
+
+        [Fact]
         public void SystemLogDumpsKeptLinesAsXmlOnlyWhenEnabled()
         {
             string name = "Dump" + Guid.NewGuid().ToString("N"), xml = Tmp + name + ".xml";

@@ -95,7 +95,7 @@ namespace Foundation.Tests
             public bool Initialized, ShutDown;
             public string ThreadSeen;
 
-            public Collector() : base("collector", SystemLog.Trace()) { }
+            public Collector(ILogger log) : base("collector", log) { }
 
             public override void InitializeComponent() { Initialized = true; }
 
@@ -113,7 +113,7 @@ namespace Foundation.Tests
         [Fact]
         public void ProcessesPushedDataOnItsThread_WithThresholdEvents()
         {
-            Collector c = new Collector();
+            Collector c = new Collector(SystemLog.Trace());
             int max = 0, min = 0;
             c.MaxDataThreshold = 3;
             c.MinDataThreshold = 1;
@@ -141,6 +141,17 @@ namespace Foundation.Tests
             Assert.Equal("collector", c.ThreadSeen);
             Assert.True(c.ShutDown);
             Assert.Equal(QueuingThread.ThreadState.THREAD_STATE_SHUTDOWN, c.CurrentState);
+        }
+
+        [Fact]
+        public void ShutsDownWithoutALogger()
+        {
+            Collector c = new Collector(null);
+            c.Gate.Set();
+            c.PushData("a");
+            c.Dispose();
+            Assert.Equal(QueuingThread.ThreadState.THREAD_STATE_SHUTDOWN, c.CurrentState);
+            Assert.True(c.ShutDown);
         }
     }
 

@@ -52,6 +52,34 @@ namespace Foundation.Tests
             Assert.Equal(keptRuns, kept);
             Assert.Equal(0, scheduler.TaskCount);
         }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void SuspendStopsTheTasksUntilResume(bool dedicated)
+        {
+            TimeSpan tick = TimeSpan.FromMilliseconds(100);
+            Scheduler scheduler = dedicated ? new DedicatedScheduler(SystemLog.Trace(), tick) : new Scheduler(SystemLog.Trace(), tick);
+            int runs = 0;
+            try
+            {
+                scheduler.Schedule(new ScheduledTask(new RecurringRelativeSchedule(TimeSpan.FromMilliseconds(300), RecurringRelativeSchedule.RecurrenceType.RecurRelativeToStart),
+                    new Util.Task("t", (s, e) => Interlocked.Increment(ref runs))));
+                scheduler.Suspend();
+                Thread.Sleep(250); // a tick already under way may still run its task
+                int before = runs;
+                Thread.Sleep(700);
+                Assert.Equal(before, runs);
+                scheduler.Resume();
+                DateTime end = DateTime.Now.AddSeconds(5);
+                while (runs == before && DateTime.Now < end) Thread.Sleep(10);
+                Assert.True(runs > before);
+            }
+            finally
+            {
+                scheduler.Dispose();
+            }
+        }
     }
 
     public class WeeklyScheduleTests

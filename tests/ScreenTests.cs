@@ -26,7 +26,7 @@ namespace Foundation.Tests
         const string Layout = "<layout type='log4net.Layout.PatternLayout'><conversionPattern value='%level %message'/></layout>";
 
         [Fact]
-        public void TextConsoleAppenderShowsTheFirstEventLogged()
+        public void TextConsoleAppenderShowsTheFirstEventLoggedAndClosesOnTheFormThread()
         {
             string caption = "Console " + Guid.NewGuid();
             try
@@ -53,6 +53,21 @@ namespace Foundation.Tests
                 LogManager.GetRepository().ResetConfiguration();
             }
             Assert.DoesNotContain(Application.OpenForms.OfType<Form>(), f => f.Text == caption);
+
+            // A form closed from another thread is still painted by the next message loop, and
+            // Mono reports an X11 error on the console.
+            TextWriter stdout = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            using (Form next = new Form())
+            using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 500 })
+            {
+                timer.Tick += delegate { timer.Stop(); next.Close(); };
+                timer.Start();
+                next.ShowDialog();
+            }
+            Console.SetOut(stdout);
+            Assert.DoesNotContain("X11 Error", output.ToString());
         }
 
         [Fact]

@@ -57,6 +57,19 @@ namespace Foundation.Tests
         }
 
         [Fact]
+        public void NameValueKeyWithoutAValueComesBack()
+        {
+            XmlHolder h = new XmlHolder { Props = new XmlSerializableNameValueCollection(), Last = "last" };
+            h.Props.Add("flag", null);
+            h.Props.Add("k", "v");
+            XmlHolder b = (XmlHolder)XmlSerializationHelper.DeserializeObject(XmlSerializationHelper.SerializeObject(h), typeof(XmlHolder));
+            Assert.Equal(new[] { "flag", "k" }, b.Props.AllKeys);
+            Assert.Null(b.Props.GetValues("flag"));
+            Assert.Equal("v", b.Props["k"]);
+            Assert.Equal("last", b.Last);
+        }
+
+        [Fact]
         public void EmptyNameValueCollectionDoesNotStopTheReading()
         {
             XmlHolder h = new XmlHolder { Last = "last",

@@ -130,9 +130,6 @@ namespace SystemInfrastructure
 						{
 							filestodelete.Add(Fs);
 						}
-						//Since this is sorted, break out after it times out.
-						else
-							break;
 					}
 					//Now remove them from the list.
 					foreach (fileStore Fs in filestodelete)

@@ -17,6 +17,8 @@ namespace Util
 		private Thread mTimerThread ;
 
 		private AutoResetEvent mStop = new AutoResetEvent(false);
+
+		private volatile bool mSuspended = false;
 		#endregion
 
 		#region Ctor
@@ -81,6 +83,19 @@ namespace Util
 		}
 		#endregion
 
+		/// <summary>
+		/// The loop keeps its thread while suspended, but runs no task until Resume.
+		/// </summary>
+		public override void Suspend()
+		{
+			mSuspended = true ;
+		}
+
+		public override void Resume()
+		{
+			mSuspended = false ;
+		}
+
 		#region internals
 
 		private void TimerLoop()
@@ -89,7 +104,8 @@ namespace Util
 			{
 				// Runs once straight away, before the first wait, so the first tick happens at
 				// construction rather than after one period.
-				this.OnElapsed(null) ;
+				if( !mSuspended )
+					this.OnElapsed(null) ;
 			}
 			while( !mStop.WaitOne(TimerPeriod,false) ) ;
 			mLogger.WriteLine(this,"Dedicated Scheduling Stopped...");

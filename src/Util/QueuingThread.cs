@@ -274,7 +274,7 @@ namespace Util
 		
 		public void ShutdownProcessing (bool wait)
 		{
-			mSystemLog.WriteLine (this, "ShutdownProcessing entered");
+			WriteLog ("ShutdownProcessing entered");
 			
 			try
 			{
@@ -301,11 +301,11 @@ namespace Util
 			}
 			catch (System.Exception e)
 			{
-				mSystemLog.WriteLine (this, "ShutdownProcessing exiting with exception: " + e.ToString());
+				WriteLog ("ShutdownProcessing exiting with exception: " + e.ToString());
 			}
 			// The state becomes SHUTDOWN even if Join timed out or an exception was logged.
 			mState = ThreadState.THREAD_STATE_SHUTDOWN;
-			mSystemLog.WriteLine (this, "ShutdownProcessing exiting successfully");
+			WriteLog ("ShutdownProcessing exiting successfully");
 		}
 		
 		public void ProcessData (bool wait)
@@ -538,7 +538,7 @@ namespace Util
 			}
 			catch( System.Exception e )
 			{
-				mSystemLog.WriteLine (this, "Error Checking Processing : {0}", e.ToString ());
+				WriteLog ("Error Checking Processing : {0}", e.ToString ());
 			}
 		}
 		

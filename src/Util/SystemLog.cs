@@ -431,7 +431,7 @@ namespace Util
                 EventLog.CreateEventSource(Name, Name);
             }
 
-            mEventLogger = new EventLog(Name);
+            mEventLogger = new EventLog(Name, ".", Name);
         }
 
         public override void WriteLine(object source, string format, params object[] values)

@@ -173,7 +173,7 @@ namespace AldeVex.Configuration
 				XmlAttributeCollection attribs = n.Attributes;
 				foreach (XmlAttribute attrib in attribs)
 				{
-					if (keyName.Equals(attrib.Value))
+					if (attrib.Name == "key" && keyName.Equals(attrib.Value))
 					{
 						remove = true;
 						break;
@@ -198,7 +198,7 @@ namespace AldeVex.Configuration
 				XmlAttributeCollection attribs = n.Attributes;
 				foreach (XmlAttribute attrib in attribs)
 				{
-					if (keyName.Equals(attrib.Value))
+					if (attrib.Name == "key" && keyName.Equals(attrib.Value))
 					{
 						remove = true;
 						break;
@@ -247,7 +247,7 @@ namespace AldeVex.Configuration
 				XmlAttributeCollection attribs = n.Attributes;
 				foreach (XmlAttribute attrib in attribs)
 				{
-					if (sectionName.Equals(attrib.Value))
+					if (attrib.Name == "name" && sectionName.Equals(attrib.Value))
 					{
 						remove = true;
 						break;

@@ -54,11 +54,13 @@ namespace AldeVex.Logging {
           messages = null;
         }
         if (form != null) {
-          // The form belongs to its thread; hidden from another one, Mono waits for it forever.
+          // The form belongs to its thread: closed, hidden or disposed from another one, Mono
+          // waits for it forever or paints a window that is gone.
+          MethodInvoker close = delegate { form.Close(); form.Hide(); form.Dispose(); };
           if (form.InvokeRequired)
-            form.Invoke(new MethodInvoker(form.Close));
-          form.Hide();
-          form.Dispose();
+            form.Invoke(close);
+          else
+            close();
           form = null;
         }
         if (formThread != null) {

@@ -92,8 +92,8 @@ namespace AldeVex.Util
 
 					string[] data = (string[]) xserializer.Deserialize(reader);
 
-					// add all these
-					foreach(string val in data)
+					// add all these; a key written with no values (nil) comes back with none
+					foreach(string val in data ?? new string[] { null })
 					{
 						base.Add(name, val);
 					}
