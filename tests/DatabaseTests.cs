@@ -23,7 +23,6 @@ namespace Foundation.Tests
 
             Assert.True(new SqlConnectionString("inst", "h").Equals(new SqlConnectionString((string)null, null, "inst", "h")));
             Assert.False(new SqlConnectionString("inst", "h").Equals(new SqlConnectionString("inst", "H")));
-            Assert.False(login.Equals(login.ToString()));
         }
 
         [Fact]

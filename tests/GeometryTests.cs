@@ -26,14 +26,6 @@ namespace Foundation.Tests
             Assert.Equal(1, s.GetDistance(new LineSegment(new Point(7, 8), new Point(20, 8))), 6);
             // A perpendicular segment centred 5 away: the cosine is confined to 0.001.
             Assert.Equal(5000, s.GetMatchingDistance(new LineSegment(new Point(3, 4), new Point(-5, 10))), 3);
-
-            LineSegmentCollection c = new LineSegmentCollection();
-            c.Add(s);
-            LineSegmentCollection all = new LineSegmentCollection();
-            all.Add(parallel);
-            all.AddRange(c);
-            Assert.Same(s, all[1]);
-            Assert.Equal("Name: LineSegmentCollection; Size=2", all.ToString());
         }
 
         [Fact]

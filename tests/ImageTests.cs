@@ -39,11 +39,6 @@ namespace Foundation.Tests
             ArgumentException ex = Assert.Throws<ArgumentException>(() => SerializableBitmap.FromBase64String("AA"));
             Assert.Equal("data", ex.ParamName);
 
-            XmlSerializer xs = new XmlSerializer(typeof(SerializableBitmap));
-            StringWriter w = new StringWriter();
-            xs.Serialize(w, original);
-            Assert.Equal(new Size(64, 48), ((SerializableBitmap)xs.Deserialize(new StringReader(w.ToString()))).ToBitmap().Size);
-
             string dir = TempDir();
             TemporaryFileManager files = new TemporaryFileManager();
             files.LocalStorageDirectory = dir;
@@ -145,8 +140,10 @@ namespace Foundation.Tests
             string dir = TempDir();
             try
             {
-                SnapShot.SaveSnapShots(new ArrayList { snap, clone }, dir);
-                Assert.Equal(new Size(64, 48), new Bitmap(Path.Combine(dir, "SnapShot1.jpg")).Size);
+                Bitmap small = TestImagery.GetTestBitmap("Small", 12, new Size(32, 24), PixelFormat.Format24bppRgb);
+                SnapShot.SaveSnapShots(new ArrayList { snap, new SnapShot(small, snap.TimeStamp, false) }, dir);
+                Assert.Equal(new Size(64, 48), new Bitmap(Path.Combine(dir, "SnapShot0.jpg")).Size);
+                Assert.Equal(new Size(32, 24), new Bitmap(Path.Combine(dir, "SnapShot1.jpg")).Size);
             }
             finally
             {

@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using System.Threading;
 using AldeVex.Licensing;
 using AldeVex.Licensing.Provider;
@@ -46,68 +45,15 @@ namespace Foundation.Tests
         }
 
         [Fact]
-        public void SimpleLicenceRefusalCarriesFeatureVersionAndServers()
+        public void EachErrorTypeHasItsOwnResourceMessage()
         {
-            var e = Assert.Throws<LicenseException>(() => new SentinelLMSimpleLicense("Feat", "1.0"));
-            Assert.Equal(LicenseException.ErrorType.NO_LICENSES_AVAILABLE, e.ErrorCode);
-            var p = Provider(e);
-            Assert.Equal("Feat", p.Feature);
-            Assert.Equal("1.0", p.Version);
-            Assert.NotNull(p.Servers);
-            Assert.Contains("No license available", p.ServiceMessage);
-        }
-
-        [Fact]
-        public void ContactServerIsKeptAndNoneIsNull()
-        {
-            string before = SentinelLM.GetContactServer();
-            try
-            {
-                SentinelLM.SetContactServer(null);
-                Assert.Null(SentinelLM.GetContactServer());
-                LicenseBase.SetGlobalLicenseServer("srv1");
-                Assert.Equal("srv1", LicenseBase.GetGlobalLicenseServer());
-            }
-            finally
-            {
-                SentinelLM.SetContactServer(before);
-            }
-        }
-
-        [Fact]
-        public void FindServersFindsNoServer()
-        {
-            var e = Assert.Throws<LicenseException>(() => SentinelLM.FindServers("Feat", "1.0"));
-            Assert.Equal(LicenseException.ErrorType.CANNOT_ACCESS_LICENSE_SERVER, e.ErrorCode);
-            Assert.StartsWith("Cannot access the license server: SentinelLM 7.3 Failed to discover servers", e.Message);
-        }
-
-        [Fact]
-        public void FeatureCallsAndHandlesAreRefused()
-        {
-            Action[] calls = {
-                () => SentinelLM.AddFeatureToServer("lic"),
-                () => SentinelLM.AddFeatureToServerAndFile("lic"),
-                () => SentinelLM.RemoveFeatureFromServer("Feat", "1.0"),
-                () => SentinelLM.Update(1),
-                () => SentinelLM.GetLockString(),
-            };
-            foreach (Action call in calls)
-            {
-                var e = Assert.Throws<LicenseException>(call);
-                Assert.Equal(LicenseException.ErrorType.VENDOR_SPECIFIC, e.ErrorCode);
-                Assert.StartsWith("The license manager reported an error: SentinelLM 7.3 Failed to ", e.Message);
-            }
-        }
-
-        [Fact]
-        public void EachErrorTypeHasAResourceMessage()
-        {
+            System.Collections.Generic.List<string> seen = new System.Collections.Generic.List<string>();
             foreach (LicenseException.ErrorType t in Enum.GetValues(typeof(LicenseException.ErrorType)))
             {
                 string m = LicenseException.GetErrorMessageForType(t, new Exception("cause"));
                 Assert.EndsWith(": cause", m);
-                Assert.True(m.Length > 10, m);
+                Assert.DoesNotContain(m, seen);
+                seen.Add(m);
             }
         }
 

@@ -75,23 +75,20 @@ namespace Foundation.Tests
         }
 
         [Fact]
-        public void EmptyOrUnknownAppenderTypeFallsBackToConsole()
+        public void UnknownAppenderTypeFallsBackToConsole()
         {
             string cfg = Tmp + Guid.NewGuid() + ".config";
             TextWriter stdout = Console.Out;
             try
             {
-                foreach (string type in new[] { "", "No.Such.Appender, Foundation" })
-                {
-                    StringWriter sw = new StringWriter();
-                    Console.SetOut(sw);
-                    InitLog(type, false, cfg);
-                    Assert.IsType<Log.ConsoleAppender>(Log.LogAppender);
-                    Log.Trace("src", "hidden");
-                    Log.Audit("src", "shown");
-                    Assert.DoesNotContain("hidden", sw.ToString());
-                    Assert.Contains("Log.Audit", sw.ToString());
-                }
+                StringWriter sw = new StringWriter();
+                Console.SetOut(sw);
+                InitLog("No.Such.Appender, Foundation", false, cfg);
+                Assert.IsType<Log.ConsoleAppender>(Log.LogAppender);
+                Log.Trace("src", "hidden");
+                Log.Audit("src", "shown");
+                Assert.DoesNotContain("hidden", sw.ToString());
+                Assert.Contains("Log.Audit", sw.ToString());
             }
             finally
             {

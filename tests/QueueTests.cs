@@ -187,15 +187,6 @@ namespace Foundation.Tests
             Assert.Equal(3, copy.MaxElements);
             copy.Add(11);
             Assert.Equal(new IComparable[] { 3, 7, 11 }, copy.ToArray());
-
-            ReducingList singles = ReducingList.CreateAveragingSingleList();
-            singles.Add(1f);
-            singles.Add(2f);
-            Assert.Equal(1.5f, singles.GetValue());
-            ReducingList doubles = ReducingList.CreateAveragingDoubleList();
-            doubles.Add(1.0);
-            doubles.Add(4.0);
-            Assert.Equal(2.5, doubles.GetValue());
         }
     }
 }

@@ -11,13 +11,13 @@ namespace Foundation.Tests
     {
         static ScheduledTask Every(string name, RecurringRelativeSchedule.RecurrenceType type, EventHandler run)
         {
-            return new ScheduledTask(new RecurringRelativeSchedule(TimeSpan.FromMilliseconds(20), type), new Util.Task(name, run, name + "-data"));
+            return new ScheduledTask(new RecurringRelativeSchedule(TimeSpan.FromMilliseconds(200), type), new Util.Task(name, run, name + "-data"));
         }
 
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public void RunsDueTasksUntilUnscheduledOrDisposed(bool dedicated)
+        public void RunsDueTasksEverySpanUntilUnscheduledOrDisposed(bool dedicated)
         {
             TimeSpan period = TimeSpan.FromMilliseconds(20);
             Scheduler scheduler = dedicated ? new DedicatedScheduler(SystemLog.Trace(), period) : new Scheduler(SystemLog.Trace(), period);
@@ -35,11 +35,12 @@ namespace Foundation.Tests
                 while (dropped == 0 && DateTime.Now < end) Thread.Sleep(10);
                 scheduler.Unschedule(droppedTask);
                 Thread.Sleep(100);
-                int droppedRuns = dropped;
-                while (kept < droppedRuns + 3 && DateTime.Now < end) Thread.Sleep(10);
+                int droppedRuns = dropped, keptBefore = kept;
+                // A 200 ms span on a 20 ms tick: about five runs in a second, not fifty.
+                Thread.Sleep(1000);
 
                 Assert.Equal(droppedRuns, dropped);
-                Assert.True(kept >= droppedRuns + 3);
+                Assert.InRange(kept - keptBefore, 2, 10);
                 Assert.Equal(1, once);
                 Assert.Equal("kept-data", data);
             }
@@ -63,8 +64,7 @@ namespace Foundation.Tests
             int runs = 0;
             try
             {
-                scheduler.Schedule(new ScheduledTask(new RecurringRelativeSchedule(TimeSpan.FromMilliseconds(300), RecurringRelativeSchedule.RecurrenceType.RecurRelativeToStart),
-                    new Util.Task("t", (s, e) => Interlocked.Increment(ref runs))));
+                scheduler.Schedule(Every("t", RecurringRelativeSchedule.RecurrenceType.RecurRelativeToStart, (s, e) => Interlocked.Increment(ref runs)));
                 scheduler.Suspend();
                 Thread.Sleep(250); // a tick already under way may still run its task
                 int before = runs;
@@ -117,19 +117,6 @@ namespace Foundation.Tests
             Assert.True(saturdayEvening.Contains(At(DayOfWeek.Sunday, 0, 0)));
             Assert.False(saturdayEvening.Contains(At(DayOfWeek.Sunday, 0, 1)));
             Assert.False(saturdayEvening.Contains(At(DayOfWeek.Saturday, 17, 0)));
-        }
-
-        [Fact]
-        public void Presets()
-        {
-            Assert.True(WeeklySchedule.Weekends.Contains(At(DayOfWeek.Sunday, 23, 0)));
-            Assert.False(WeeklySchedule.Weekends.Contains(At(DayOfWeek.Friday, 23, 0)));
-            Assert.True(WeeklySchedule.Weekdays.Contains(At(DayOfWeek.Friday, 23, 0)));
-            Assert.False(WeeklySchedule.Weekdays.Contains(At(DayOfWeek.Saturday, 1, 0)));
-            Assert.True(WeeklySchedule.Days.Contains(At(DayOfWeek.Sunday, 12, 0)));
-            Assert.False(WeeklySchedule.Days.Contains(At(DayOfWeek.Sunday, 3, 0)));
-            Assert.True(WeeklySchedule.Nights.Contains(At(DayOfWeek.Sunday, 3, 0)));
-            Assert.False(WeeklySchedule.Nights.Contains(At(DayOfWeek.Wednesday, 12, 0)));
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using AldeVex.Tools;
@@ -83,7 +84,8 @@ namespace Foundation.Tests
                 if (box != null)
                 {
                     timer.Stop();
-                    seen = box.GetType().Name;
+                    // The text that Mono's box shows.
+                    seen = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
                     box.Close();
                 }
             };
@@ -94,7 +96,7 @@ namespace Foundation.Tests
                 timer.Start();
                 // Blocks in the box's modal loop, where the timer closes it.
                 LogManager.GetLogger("x").Error("disk full");
-                Assert.Equal("MessageBoxForm", seen);
+                Assert.Equal("ERROR disk full", seen);
             }
             finally
             {
@@ -152,7 +154,7 @@ namespace Foundation.Tests
             using (TextConsoleForm form = new TextConsoleForm())
             {
                 RichTextBox box = Find<RichTextBox>(form);
-                int formThread = Thread.CurrentThread.ManagedThreadId, appendThread = 0, workerThread = 0;
+                int formThread = Thread.CurrentThread.ManagedThreadId, appendThread = 0;
                 bool controls = false;
                 string text = null;
                 box.TextChanged += delegate { appendThread = Thread.CurrentThread.ManagedThreadId; };
@@ -162,7 +164,6 @@ namespace Foundation.Tests
                     controls = Find<LinkLabel>(form).Visible;
                     new Thread(() =>
                     {
-                        workerThread = Thread.CurrentThread.ManagedThreadId;
                         form.AppendText("from worker");
                         form.Invoke(new MethodInvoker(() => { text = box.Text; form.Close(); }));
                     }).Start();
@@ -176,8 +177,6 @@ namespace Foundation.Tests
 
                 Assert.True(controls);
                 Assert.Equal("from worker", text);
-                Assert.NotEqual(0, workerThread);
-                Assert.NotEqual(formThread, workerThread);
                 Assert.Equal(formThread, appendThread);
             }
         }

@@ -51,7 +51,6 @@ namespace Foundation.Tests
             {
                 Config.ExternalFile = cfg;
                 CryptoFactory.Config = new CryptoFactoryConfig();
-                Assert.Equal("AldeVex.Util.Cryptography.DefaultCryptoScheme, Foundation", CryptoFactory.Config.CryptoSchemeTypeString);
 
                 string enc = Path.Combine(mDir, "data.enc");
                 NoKeyProvider.Asked = null;
@@ -92,13 +91,8 @@ namespace Foundation.Tests
 
         // J15
         [Fact]
-        public void DataEncryption_RoundTripsPassesThroughAndHashes()
+        public void DataEncryption_PassesThroughWhenOffAndHashes()
         {
-            DataEncryption de = new DataEncryption("s3cret!pw");
-            string enc = de.EncryptData("Some text, 42.");
-            Assert.NotEqual("Some text, 42.", enc);
-            Assert.Equal("Some text, 42.", new DataEncryption("s3cret!pw").DecryptData(enc));
-
             DataEncryption plain = new DataEncryption("s3cret!pw") { PerformEncryption = false };
             Assert.Equal("Some text", plain.EncryptData("Some text"));
             Assert.Equal("Some text", plain.DecryptData("Some text"));

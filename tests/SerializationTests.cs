@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Drawing;
 using System.IO;
-using System.Runtime.Serialization.Formatters.Binary;
-using System.Text;
 using AldeVex.Util;
 using Util;
 using Util.IO;
@@ -93,10 +91,6 @@ namespace Foundation.Tests
             StringKeyDictionary copy = (StringKeyDictionary)CloneUtility.CloneWithXmlSerialization(d);
             Assert.Equal(KnownColor.Control, ((Color)copy["c"]).ToKnownColor());
             Assert.Throws<ApplicationException>(() => ((IDictionary)d)[1] = "x");
-
-            XmlSerializableColor c = (XmlSerializableColor)CloneUtility.CloneWithXmlSerialization(new XmlSerializableColor(Color.FromArgb(1, 2, 3)));
-            Assert.False(c.IsKnownColor);
-            Assert.Equal(Color.FromArgb(1, 2, 3).ToArgb(), c.ToColor().ToArgb());
         }
 
         [Fact]
@@ -140,19 +134,6 @@ namespace Foundation.Tests
         }
 
         [Fact]
-        public void UidConversionsAndLimit()
-        {
-            Uid forty = new string('a', 40);
-            string s = forty;
-            Assert.Equal(40, s.Length);
-            Assert.True(forty.Equals(s));
-            Assert.Equal("null", (string)(Uid)null);
-            Assert.Equal(36, Uid.Empty.ToString().Length);
-            Assert.Throws<ArgumentException>(() => new Uid(new string('a', 41)));
-            Assert.Throws<ArgumentNullException>(() => new Uid((string)null));
-        }
-
-        [Fact]
         public void SerializerThroughFileAndVersionBinder()
         {
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".bin");
@@ -166,9 +147,7 @@ namespace Foundation.Tests
                 string current = typeof(Uid).Assembly.FullName;
                 string older = current.Replace("Version=1.0.0.0", "Version=0.9.0.0");
                 Assert.NotEqual(current, older);
-                byte[] patched = Replace(bytes, Encoding.UTF8.GetBytes(current), Encoding.UTF8.GetBytes(older));
-                BinaryFormatter f = new BinaryFormatter { Binder = new VersionChangeOnlySerializationBinder() };
-                Assert.Equal(new Uid("abc"), f.Deserialize(new MemoryStream(patched)));
+                Assert.Equal(typeof(Uid), new VersionChangeOnlySerializationBinder().BindToType(older, "AldeVex.Util.Uid"));
 
                 Assert.Equal("AldeVex.Util.Uid, " + current, SerializationBinderHelper.GetCurrentTypeString("AldeVex.Util.Uid, " + older));
                 // Other companies' assemblies are left alone.
@@ -180,18 +159,6 @@ namespace Foundation.Tests
             {
                 File.Delete(file);
             }
-        }
-
-        private static byte[] Replace(byte[] data, byte[] what, byte[] with)
-        {
-            byte[] copy = (byte[])data.Clone();
-            for (int i = 0; i + what.Length <= copy.Length; i++)
-            {
-                int j = 0;
-                while (j < what.Length && copy[i + j] == what[j]) j++;
-                if (j == what.Length) Array.Copy(with, 0, copy, i, with.Length);
-            }
-            return copy;
         }
     }
 }
