@@ -7,16 +7,10 @@ namespace Util
 	/// </summary>
 	public class ImageFactory
 	{
-		private static Size mImageSize = new Size(352, 288);
-
 		/// <summary>
 		/// The size of the bitmaps made from markup data.
 		/// </summary>
-		public static Size ImageSize
-		{
-			get { return mImageSize; }
-			set { mImageSize = value; }
-		}
+		public static readonly Size ImageSize = new Size(352, 288);
 
 		public static Bitmap CreateBitmap()
 		{
