@@ -103,6 +103,7 @@ namespace Foundation.Tests
         }
 
         // J15 slips: keys between two legal sizes were not padded (17-23 chars threw for TripleDES),
+        // keys with non-ASCII characters had more bytes than a legal size,
         // and EncryptionType set by the caller was ignored.
         [Fact]
         public void DataEncryption_EveryAlgorithmAndPasswordLength_RoundTrips()
@@ -123,6 +124,8 @@ namespace Foundation.Tests
                     }
                 }
             }
+            DataEncryption umlauts = new DataEncryption("Pässwörter");
+            Assert.Equal("round trip", umlauts.DecryptData(umlauts.EncryptData("round trip")));
         }
 
         private static string Sign(string body)

@@ -52,7 +52,11 @@ namespace SystemInfrastructure
 		}
 
 		
+		// Legal key sizes count bytes, so the key's bytes are sized as Latin-1 characters, one to a byte.
+		private static readonly Encoding mByteChars = Encoding.GetEncoding("iso-8859-1");
+
 		private byte[] GetLegalKey(string Key) {
+			Key = mByteChars.GetString(EncodingUtility.PreferredCommEncoding.GetBytes(Key));
 			string sTemp = Key;
 			if( mobjCryptoService.LegalKeySizes.Length > 0)
 			{
@@ -82,7 +86,7 @@ namespace SystemInfrastructure
 				}
 			}
 
-			return EncodingUtility.PreferredCommEncoding.GetBytes(sTemp);
+			return mByteChars.GetBytes(sTemp);
 		}
 
 

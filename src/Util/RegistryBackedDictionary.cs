@@ -143,7 +143,7 @@ namespace Util
 			ValidateKey( key );
 			lock ( SyncRoot )
 			{
-				return new ArrayList( Keys ).Contains( key );
+				return mDictKey.GetValue( key.ToString() ) != null;
 			}
 		}
 		public void Clear()
@@ -210,7 +210,7 @@ namespace Util
 				{
 					// Both key and value are stored as strings, so reading a value back always
 					// yields its ToString text rather than the original type.
-					mDictKey.SetValue( key.ToString(), value.ToString() );
+					mDictKey.SetValue( key.ToString(), Convert.ToString( value ) );
 				}
 			}
 		}
