@@ -82,7 +82,7 @@ namespace Foundation.Tests
 		[Fact]
 		public void ConfigurationUpdaterEditsSectionsObjectsAndSettings()
 		{
-			File.WriteAllText(file, "<configuration><configSections/></configuration>");
+			File.WriteAllText(file, "<configuration/>");
 			ConfigurationUpdater updater = new ConfigurationUpdater(file);
 			updater.AddConfigSection("SampleConfig", typeof(XmlSerializerSectionHandler).FullName + ", Foundation");
 			SampleConfig written = new SampleConfig();

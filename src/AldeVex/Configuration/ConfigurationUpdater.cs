@@ -35,9 +35,15 @@ namespace AldeVex.Configuration
 			StreamReader stReader = new StreamReader(fStream);
 			mConfigSkeleton = new XmlDocument();
 			mConfigSkeleton.XmlResolver = null;
-			mConfigSkeleton.LoadXml(stReader.ReadToEnd());
-			stReader.Close();
-			fStream.Close();
+			try
+			{
+				mConfigSkeleton.LoadXml(stReader.ReadToEnd());
+			}
+			finally
+			{
+				stReader.Close();
+				fStream.Close();
+			}
 		}
 
 		/// <summary>
@@ -73,6 +79,8 @@ namespace AldeVex.Configuration
 
 			XmlElement newPart = CreateXmlElement(elementName,argNames,argVals);
 			XmlNode config = mConfigSkeleton.DocumentElement.SelectSingleNode("configSections");
+			if (config == null)
+				config = mConfigSkeleton.DocumentElement.PrependChild(mConfigSkeleton.CreateElement("configSections"));
 		
 			XmlNodeList lookThru = config.ChildNodes;
 

@@ -20,7 +20,7 @@ namespace AldeVex.Configuration
 			XPathNavigator nav = section.CreateNavigator ();
 
 			string typename = (string)nav.Evaluate ("string(@type)");
-			if (typename == null)
+			if (typename.Length == 0)
 				throw new Exception ("Could not find " + typename + " in configuration");
 			
 			XmlNodeReader reader = new XmlNodeReader (section);
