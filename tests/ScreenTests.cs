@@ -145,6 +145,9 @@ namespace Foundation.Tests
                 wrap.PerformClick();
                 Assert.True(box.WordWrap);
                 Assert.True(wrap.Checked);
+
+                console.Interactive = true;
+                Assert.False(box.ReadOnly);
             }
         }
 
@@ -154,6 +157,9 @@ namespace Foundation.Tests
             using (TextConsoleForm form = new TextConsoleForm())
             {
                 RichTextBox box = Find<RichTextBox>(form);
+                // The log console starts read-only.
+                Assert.False(form.Interactive);
+                Assert.True(box.ReadOnly);
                 int formThread = Thread.CurrentThread.ManagedThreadId, appendThread = 0;
                 bool controls = false;
                 string text = null;

@@ -58,13 +58,12 @@ namespace AldeVex.Tools
         }
 
         /// <summary>
-        /// The getter and setter pass ReadOnly straight through, so true here means the box is
-        /// read-only.
+        /// True lets the user type in the box; false makes it read-only.
         /// </summary>
         public bool Interactive
         {
-            get { return richTextBox1.ReadOnly; }
-            set { richTextBox1.ReadOnly = value; }
+            get { return !richTextBox1.ReadOnly; }
+            set { richTextBox1.ReadOnly = !value; }
         }
         #endregion
 

@@ -52,7 +52,7 @@ namespace AldeVex.Tools
 			// textConsole1
 			// 
 			this.textConsole1.Dock = System.Windows.Forms.DockStyle.Fill;
-			this.textConsole1.Interactive = true;
+			this.textConsole1.Interactive = false;
 			this.textConsole1.Location = new System.Drawing.Point(0, 0);
 			this.textConsole1.MaxChars = 65535;
 			this.textConsole1.Name = "textConsole1";
