@@ -135,6 +135,9 @@ namespace Foundation.Tests
                 MemoryAppender memory = (MemoryAppender)LogManager.GetRepository().GetAppenders().First(x => x.Name == "M");
                 Assert.Equal(new[] { "my.logger hello 5", "System.Version typed" },
                     memory.GetEvents().Select(e => e.LoggerName + " " + e.RenderedMessage).ToArray());
+                // With no values the format is the message as it stands.
+                adapter.WriteLine("my.logger", "braces {0}");
+                Assert.Equal("my.logger|braces {0}", entry);
 
                 Log4NetConfigurator.SetLogFileName("", "F", b);
                 new Log4NetAdapter(LogManager.GetLogger("wrapped")).WriteLine(null, "to b", null);
@@ -154,7 +157,7 @@ namespace Foundation.Tests
         public void LogSpecializerSetsFileNameAndAppliesItAgainOnReconfigure()
         {
             string cfg = Tmp + Guid.NewGuid() + ".config", a = Tmp + Guid.NewGuid() + ".log";
-            string stem = Tmp + Guid.NewGuid(), spec = stem + "-7.log";
+            string stem = Tmp + Guid.NewGuid(), spec = stem + "-7.log", literal = stem + "-{0}.log";
             LogSpecializerConfig config = null;
             try
             {
@@ -172,13 +175,18 @@ namespace Foundation.Tests
 
                 Assert.Equal("s one" + Environment.NewLine + "s two" + Environment.NewLine, ReadShared(spec));
                 Assert.Equal("", ReadShared(a));
+
+                // With no values the format is the file name as it stands.
+                LogSpecializer.Specialize();
+                LogManager.GetLogger("s").Info("three");
+                Assert.Equal("s three" + Environment.NewLine, ReadShared(literal));
             }
             finally
             {
                 if (config != null) config.Specializations = new LogSpecializerConfig.Specialization[0];
                 Config.ExternalFile = null;
                 LogManager.GetRepository().ResetConfiguration();
-                foreach (string f in new[] { cfg, a, spec }) File.Delete(f);
+                foreach (string f in new[] { cfg, a, spec, literal }) File.Delete(f);
             }
         }
 

@@ -381,7 +381,7 @@ namespace AldeVex.Logging
         public void WriteLine(object source, string format, params object[] values)
         {
             string message = string.Empty;
-            if(values != null)
+            if(values != null && values.Length > 0)
             {
                 message = string.Format(format, values);
             }
@@ -410,7 +410,7 @@ namespace AldeVex.Logging
 
             if (NewLogEntry != null)
             {
-                NewLogEntry(source.ToString(), message);
+                NewLogEntry((source != null) ? source.ToString() : log.Logger.Name, message);
             }
 
         }

@@ -39,7 +39,7 @@ namespace AldeVex.Logging {
         // Type.GetType returns null for an unknown name, which makes CreateInstance throw.
         ILogSpecializer specializer = (ILogSpecializer) Activator.CreateInstance(Type.GetType(spec.LogSpecializerTypeString));
         // With no values the format string is used literally, so braces in it are not interpreted.
-        specializer.Specialize(spec.LogName, spec.AppenderName, (Values != null) ? string.Format(spec.ValueFormatString, Values) : spec.ValueFormatString);
+        specializer.Specialize(spec.LogName, spec.AppenderName, (Values != null && Values.Length > 0) ? string.Format(spec.ValueFormatString, Values) : spec.ValueFormatString);
       }
     }
 
