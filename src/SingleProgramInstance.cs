@@ -86,6 +86,7 @@ public class SingleProgramInstance : IDisposable
     public void Dispose()
     {
         Release();
+        ProcessSync.Close();
         GC.SuppressFinalize(this);
     }
 }

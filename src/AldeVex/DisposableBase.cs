@@ -107,8 +107,7 @@ namespace AldeVex
 		{
 			if(disposed)
 			{
-				// Names DisposableBase, not the derived type.
-				throw new ObjectDisposedException(MethodBase.GetCurrentMethod().DeclaringType.Name);
+				throw new ObjectDisposedException(GetType().Name);
 			}
 		}
 	}

@@ -116,13 +116,16 @@ namespace Util
         /// </summary>
         private static ArrayList ConstructLogAppenders(AppenderType[] types)
         {
-            if (mAppenderMap.Count == 0)
+            lock (mAppenderMap)
             {
-                mAppenderMap.Add(AppenderType.CONSOLE, typeof(ConsoleAppender));
-                mAppenderMap.Add(AppenderType.TRACE, typeof(TraceAppender));
-                mAppenderMap.Add(AppenderType.DEBUG, typeof(DebugAppender));
-                mAppenderMap.Add(AppenderType.SYSTEM_EVENT, typeof(EventLogAppender));
-                mAppenderMap.Add(AppenderType.FILE, typeof(FileAppender));
+                if (mAppenderMap.Count == 0)
+                {
+                    mAppenderMap.Add(AppenderType.CONSOLE, typeof(ConsoleAppender));
+                    mAppenderMap.Add(AppenderType.TRACE, typeof(TraceAppender));
+                    mAppenderMap.Add(AppenderType.DEBUG, typeof(DebugAppender));
+                    mAppenderMap.Add(AppenderType.SYSTEM_EVENT, typeof(EventLogAppender));
+                    mAppenderMap.Add(AppenderType.FILE, typeof(FileAppender));
+                }
             }
 
             ArrayList rtn = new ArrayList();
