@@ -113,10 +113,12 @@ namespace Foundation.Tests
         {
             ManualResetEvent added = new ManualResetEvent(false), passed = new ManualResetEvent(false);
             AldeVex.Logging.Log4NetAdapter log = new AldeVex.Logging.Log4NetAdapter();
+            bool background = false;
             // The first pass waits until the files are in; the "END" line tells that it is over.
+            // The reaping thread logs, so it tells whether it would keep the process from ending.
             log.NewLogEntry += (source, message) =>
             {
-                if (message.StartsWith("BEGIN: Locking")) added.WaitOne();
+                if (message.StartsWith("BEGIN: Locking")) { background = Thread.CurrentThread.IsBackground; added.WaitOne(); }
                 else if (message.StartsWith("END: Done")) passed.Set();
             };
             FileReaper reaper = new FileReaper(log);
@@ -129,6 +131,7 @@ namespace Foundation.Tests
                 added.Set();
                 Assert.True(passed.WaitOne(10000));
                 Assert.Equal(new[] { young }, Directory.GetFiles(dir));
+                Assert.True(background);
             }
             finally
             {

@@ -25,6 +25,7 @@ namespace SystemInfrastructure
 			mStatusLog = StatusLog;
 			mReapingThread = new Thread( new ThreadStart( this.FileCheckerproc));
 			mReapingThread.Name = "FileReaper";
+			mReapingThread.IsBackground = true;
 			mReapingThread.Start();
 		}
 
@@ -70,19 +71,22 @@ namespace SystemInfrastructure
 			{
 				mStatusLog.WriteLine(this, "Error could not stop reaping thread: {0}", ex.ToString());
 			}
-			//If we time out, take care of it now. But, no locking is necessary, because the thread is not running.
-			foreach (fileStore Fs in mReapableFiles)
+			//If we time out, take care of it now. The thread is stopped, but AddFile may still be called, so lock the list.
+			lock (this)
 			{
-				try
+				foreach (fileStore Fs in mReapableFiles)
 				{
-					System.IO.File.Delete(Fs.FileName);
+					try
+					{
+						System.IO.File.Delete(Fs.FileName);
+					}
+					catch (Exception ex)
+					{
+						mStatusLog.WriteLine(this, "Error could not delete file on cleanup: {0} exception: {1}", Fs.FileName, ex.ToString());
+					}
 				}
-				catch (Exception ex)
-				{
-					mStatusLog.WriteLine(this, "Error could not delete file on cleanup: {0} exception: {1}", Fs.FileName, ex.ToString());
-				}
+				mReapableFiles.Clear();
 			}
-			mReapableFiles.Clear();
 		}
 		/// <summary>
 		/// Adds a file to the file reaper, and schedules it for reaping.
