@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using AldeVex.IO;
 using AldeVex.Util;
@@ -86,6 +87,16 @@ namespace Foundation.Tests
             html = m.AddHtml("x", null);
             m.Dispose();
             Assert.False(File.Exists(html));
+
+            // The finalizer leaves a file it cannot delete (a folder now stands at its path) and does not throw.
+            m = new TemporaryFileManager();
+            m.LocalStorageDirectory = dir;
+            html = m.AddHtml("x", null);
+            File.Delete(html);
+            Directory.CreateDirectory(html);
+            GC.SuppressFinalize(m);
+            typeof(TemporaryFileManager).GetMethod("Finalize", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(m, null);
+            Assert.True(Directory.Exists(html));
         }
 
         [Fact]

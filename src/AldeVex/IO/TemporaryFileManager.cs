@@ -91,9 +91,10 @@ namespace AldeVex.IO
         {
             string path = GenerateTempFilename(applicationPrefix, "html");
 
-            StreamWriter outStream = new StreamWriter(path, false, EncodingUtility.PreferredTemplateEncoding);
-            outStream.Write(html);
-            outStream.Close();
+            using (StreamWriter outStream = new StreamWriter(path, false, EncodingUtility.PreferredTemplateEncoding))
+            {
+                outStream.Write(html);
+            }
 
             // The path is recorded only after the write and close succeed, so a failed write
             // leaves nothing listed.
@@ -198,8 +199,15 @@ namespace AldeVex.IO
         ~TemporaryFileManager()
         {
             // This also runs from the finalizer, so listed files are deleted even without a
-            // Dispose call, unless DeleteOnDispose is false.
-            Dispose(false);
+            // Dispose call, unless DeleteOnDispose is false. A file that cannot be deleted then is
+            // left, as an exception thrown here would end the process.
+            try
+            {
+                Dispose(false);
+            }
+            catch (Exception)
+            {
+            }
         }
 
         #endregion
