@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -33,7 +34,18 @@ namespace Foundation.Tests
 
         public class Item { public string Name; }
 
-        private List<string> ReadAll(string path, bool compressed, List<double> progress)
+        /// <summary>A launcher tool that ends with 0 when the items file it is given reads back as "Zo\u00eb".</summary>
+        public class ReadItemTool : AldeVex.Tools.CommandLineAppBase
+        {
+            public ReadItemTool() : base("readitem") { }
+
+            public override int Run(string[] args)
+            {
+                return ReadAll(args[0], false, new List<double>())[0] == "Zo\u00eb" ? 0 : 2;
+            }
+        }
+
+        private static List<string> ReadAll(string path, bool compressed, List<double> progress)
         {
             List<string> names = new List<string>();
             XmlSerializableObjectReader reader = new XmlSerializableObjectReader(typeof(Item), path, compressed);
@@ -57,6 +69,32 @@ namespace Foundation.Tests
             using (XmlSerializableObjectWriter w = new XmlSerializableObjectWriter(typeof(Item), path, compressed))
                 w.Write(new Item { Name = "z" });
             Assert.Equal(new[] { "z" }, ReadAll(path, compressed, progress));
+        }
+
+        [Fact]
+        public void XmlObjectReaderReadsUtf8WhateverTheLocale()
+        {
+            string path = Path.Combine(dir, "items.xml");
+            using (XmlSerializableObjectWriter w = new XmlSerializableObjectWriter(typeof(Item), path, false))
+                w.Write(new Item { Name = "Zo\u00eb" });
+            // The default encoding follows the locale, so the file is read in a launcher run under LANG=C.
+            string bin = Path.GetDirectoryName(new Uri(typeof(XmlSerializableObjectReader).Assembly.CodeBase).LocalPath);
+            foreach (string file in Directory.GetFiles(bin, "*.dll"))
+                File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+            File.Copy(Path.Combine(bin, "Foundation.exe"), Path.Combine(dir, "Foundation.exe"));
+            File.WriteAllText(Path.Combine(dir, "Foundation.exe.config"),
+                "<configuration><configSections><section name='AppsFactory' type='AldeVex.Configuration.XmlSerializerSectionHandler, Foundation'/></configSections>"
+                + "<AppsFactory type='AldeVex.Tools.AppsFactory, Foundation'><Apps><AppFactory><AppName>readitem</AppName>"
+                + "<TypeString>Foundation.Tests.FileTests+ReadItemTool, Foundation.Tests</TypeString></AppFactory></Apps></AppsFactory></configuration>");
+            ProcessStartInfo psi = new ProcessStartInfo("mono", "Foundation.exe readitem items.xml");
+            psi.WorkingDirectory = dir;
+            psi.UseShellExecute = false;
+            psi.EnvironmentVariables["LANG"] = psi.EnvironmentVariables["LC_ALL"] = "C";
+            using (Process p = Process.Start(psi))
+            {
+                p.WaitForExit();
+                Assert.Equal(0, p.ExitCode);
+            }
         }
 
         [Fact]

@@ -35,7 +35,7 @@ namespace InOut
 			else
 				mStream = File.OpenRead(filename);
 			// Closing this reader also closes mStream, which is why Close only nulls the stream.
-			mReader = new StreamReader(mStream, Encoding.Default);
+			mReader = new StreamReader(mStream, Encoding.UTF8);
 		}
 
 		public void Close()
