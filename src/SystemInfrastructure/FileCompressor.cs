@@ -53,27 +53,29 @@ namespace SystemInfrastructure
 		/// <param name="targetFile"></param>
 		public void ProcessFile(string sourceFile, string targetFile)
 		{
-			Stream source = Compression.OpenRead(sourceFile,SourceType),
-				   target = Compression.OpenWrite(targetFile,TargetType);
-			DateTime start = DateTime.Now;
-			
-			if(UseBlockCompression)
+			using(Stream source = Compression.OpenRead(sourceFile,SourceType))
+			using(Stream target = Compression.OpenWrite(targetFile,TargetType))
 			{
-				source.CopyTo(target);
-			}
-			else
-			{				
-				int b;
-				while(-1 != (b = source.ReadByte()))
+				DateTime start = DateTime.Now;
+				
+				if(UseBlockCompression)
 				{
-					target.WriteByte((byte)b);
+					source.CopyTo(target);
 				}
-			}
+				else
+				{				
+					int b;
+					while(-1 != (b = source.ReadByte()))
+					{
+						target.WriteByte((byte)b);
+					}
+				}
 
-			LastProcessTime = DateTime.Now - start;
-			target.Flush();
-			target.Close();
-			source.Close();
+				LastProcessTime = DateTime.Now - start;
+				target.Flush();
+				target.Close();
+				source.Close();
+			}
 
 		}
 

@@ -93,7 +93,8 @@ namespace AldeVex.Util
         {
             string pathRoot = System.IO.Path.GetPathRoot(path);
             int slashLocation = pathRoot.IndexOf(@"\");
-            pathRoot = pathRoot.Remove(slashLocation, pathRoot.Length - slashLocation);
+            if (slashLocation >= 0)
+                pathRoot = pathRoot.Remove(slashLocation, pathRoot.Length - slashLocation);
             string objectPath = string.Format("Win32_LogicalDisk.DeviceID=\"{0}\"", pathRoot);
             ManagementObject managementObject = new ManagementObject(objectPath);
             managementObject.Get();

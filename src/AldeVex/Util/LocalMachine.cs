@@ -11,8 +11,8 @@ namespace AldeVex.Util
 		public static ulong GetFreeSpaceOnVolume(string volume)
 		{
 			string managementID = "Win32_LogicalDisk.DeviceID='" + volume +"'";
-			ManagementObject mo = new ManagementObject(managementID);
-			return (ulong)mo.Properties["FreeSpace"].Value;
+			using (ManagementObject mo = new ManagementObject(managementID))
+				return (ulong)mo.Properties["FreeSpace"].Value;
 		}
 	}
 }
