@@ -131,34 +131,35 @@
         return tmp;
       }
       private void ExecuteScript(string queryText) {
-        SqlConnection connection = new SqlConnection(ConnectionString.ToString());
-        SqlCommand statement = new SqlCommand();
+        using (SqlConnection connection = new SqlConnection(ConnectionString.ToString()))
+        using (SqlCommand statement = new SqlCommand()) {
 
-        connection.Open();
-        statement.Connection = connection;
+          connection.Open();
+          statement.Connection = connection;
 
-        // Statements are split on every ';', including semicolons inside string literals or
-        // comments, which breaks such statements apart. Empty pieces are skipped.
-        string[] commandBatch = queryText.Split(new char[]{';'});
+          // Statements are split on every ';', including semicolons inside string literals or
+          // comments, which breaks such statements apart. Empty pieces are skipped.
+          string[] commandBatch = queryText.Split(new char[]{';'});
 
-        for (int i = 0; i < commandBatch.Length; i++) {
-          string command = commandBatch[i].Trim();
-          if (command != string.Empty) {
+          for (int i = 0; i < commandBatch.Length; i++) {
+            string command = commandBatch[i].Trim();
+            if (command != string.Empty) {
 
-            statement.CommandText = command;
-            try {
-              statement.ExecuteNonQuery();
-            } catch (SqlException sqlEx) {
-              // When ThrowSqlExceptions is false, failed statements are skipped and the remaining
-              // ones still run.
-              if (mThrowSqlExceptions)
-                throw sqlEx;
+              statement.CommandText = command;
+              try {
+                statement.ExecuteNonQuery();
+              } catch (SqlException sqlEx) {
+                // When ThrowSqlExceptions is false, failed statements are skipped and the remaining
+                // ones still run.
+                if (mThrowSqlExceptions)
+                  throw sqlEx;
+              }
             }
           }
+          // A thrown error also closes the connection and disposes the command, as it leaves the
+          // using blocks.
+          connection.Close();
         }
-        // Runs only when no exception escaped. A thrown error leaves the connection to be closed
-        // by the garbage collector.
-        connection.Close();
       }
     }
   }
