@@ -271,6 +271,7 @@
             
             return findByTypeAndKeySelectCommand.ExecuteScalar();
           } catch ( Exception ) {
+            throw;
           } finally {
             ObjectStoreSqlConnection.Close();
           }
@@ -291,13 +292,19 @@
         tmpXmlData=sw.ToString(); 
         object oid = FindByTypeAndKey(type,key);
         if (oid == null) {
-          // New rows get the current local time, a lease that never expires (DateTime.MaxValue),
-          // creator 0 and an empty binary payload.
-          ObjectDataStore.Objects.AddObjectsRow(System.DateTime.Now,DateTime.MaxValue,0,type.AssemblyQualifiedName,key,tmpXmlData,tmpData);
+          // New rows get the current local time, a lease that never expires (the latest SQL
+          // datetime), creator 0 and an empty binary payload.
+          ObjectDataStore.Objects.AddObjectsRow(System.DateTime.Now,System.Data.SqlTypes.SqlDateTime.MaxValue.Value,0,type.AssemblyQualifiedName,key,tmpXmlData,tmpData);
         } else {
-          // FindByObjectID looks only in the in-memory DataSet. It returns null when the matching
-          // row has not been loaded, and the next line then throws.
+          // FindByObjectID looks only in the in-memory DataSet, so a row that a later query cleared
+          // is loaded again first, without clearing the rows of the DataSet.
           IO.Data.ObjectDataStore.ObjectsRow row = ObjectDataStore.Objects.FindByObjectID((decimal)oid);
+          if (row == null) {
+            SqlDataAdapter rowAdapter = AdapterFromTable("Objects", "(ObjectID=@ObjectID)");
+            rowAdapter.SelectCommand.Parameters.Add("@ObjectID", oid);
+            rowAdapter.Fill(ObjectDataStore.Objects);
+            row = ObjectDataStore.Objects.FindByObjectID((decimal)oid);
+          }
           row.XMLData=tmpXmlData; row.Data=tmpData;
         }
         if (!batchUpdate) 
@@ -314,14 +321,16 @@
         lock(this){
           batchUpdate=true;
         }
-        foreach (object item in dataArray) 
-          Store(item);
-
-        lock(this) {
-          batchUpdate = false;
+        try {
+          foreach (object item in dataArray) 
+            Store(item);
+        } finally {
+          lock(this) {
+            batchUpdate = false;
+          }
         }
         // All rows changed in the batch go to the database in one adapter Update. If an item
-        // throws, the flag stays true and later single Stores are not saved.
+        // throws, the flag is still cleared, so later single Stores save again.
         UpdateDataSource();
       }
       public static bool TestDataBaseConnectivity(string connectionString) {
