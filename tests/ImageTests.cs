@@ -52,6 +52,11 @@ namespace Foundation.Tests
                 Assert.StartsWith("file://" + dir, uri);
                 Assert.Equal(new Size(64, 48), new Bitmap(TemporaryFileManager.ExtractFilenameFromURI(uri)).Size);
                 Assert.Empty(original.Data);
+                // Empty Data, as written while the flag is set, reads back as no bitmap.
+                XmlSerializer xs = new XmlSerializer(typeof(SerializableBitmap));
+                StringWriter w = new StringWriter();
+                xs.Serialize(w, original);
+                Assert.Null(((SerializableBitmap)xs.Deserialize(new StringReader(w.ToString()))).ToBitmap());
             }
             finally
             {
@@ -107,6 +112,9 @@ namespace Foundation.Tests
             Assert.Equal(Convert.ToBase64String(png.ToArray()), markup.ToBase64String());
             Assert.Equal(ImageFactory.ImageSize, markup.ToBitmap().Size);
             Assert.Equal(new Size(64, 48), markup.ToMetafile().Size);
+            MarkupData same = MarkupData.FromBase64String(markup.ToBase64String());
+            Assert.Equal(markup, same);
+            Assert.Equal(markup.GetHashCode(), same.GetHashCode());
 
             Assert.Null(new MarkupData(new MemoryStream(new byte[] { 1, 2, 3 })).ToBase64String());
             Assert.Throws<ArgumentException>(() => MarkupData.FromBase64String("AA"));

@@ -106,7 +106,13 @@ namespace Util
         /// </summary>
         public override int GetHashCode()
         {
-            return ms.GetHashCode();
+            // Built from the bytes, as Equals compares them, so equal holders hash alike.
+            int hash = 0;
+            foreach (byte b in ToByteArray())
+            {
+                hash = hash * 31 + b;
+            }
+            return hash;
         }
 
         /// <summary>
@@ -198,13 +204,27 @@ namespace Util
 
             IntPtr hdc = g.GetHdc();
             Rectangle frame = new Rectangle(0, 0, width, height);
-            // The frame sets the bounds in pixels, so a width of 200 and a height of 100 give a
-            // 200 by 100 frame at the origin; the bitmap's device context serves only as the
-            // reference device.
-            Metafile metafile = new Metafile(stream, hdc, frame, System.Drawing.Imaging.MetafileFrameUnit.Pixel);
-            // The device context must be released before the Graphics object is disposed.
-            g.ReleaseHdc(hdc);
-            g.Dispose();
+            Metafile metafile;
+            try
+            {
+                // The frame sets the bounds in pixels, so a width of 200 and a height of 100 give a
+                // 200 by 100 frame at the origin; the bitmap's device context serves only as the
+                // reference device. The new metafile records into a stream of its own.
+                metafile = new Metafile(new MemoryStream(), hdc, frame, System.Drawing.Imaging.MetafileFrameUnit.Pixel);
+            }
+            finally
+            {
+                // The device context must be released before the Graphics object is disposed.
+                g.ReleaseHdc(hdc);
+                g.Dispose();
+                bitmap.Dispose();
+            }
+            // The source image is read from the given stream and drawn into the frame.
+            using (Image source = Image.FromStream(stream))
+            using (Graphics metafileGraphics = Graphics.FromImage(metafile))
+            {
+                metafileGraphics.DrawImage(source, frame);
+            }
             return metafile;
         }
 
@@ -224,6 +244,8 @@ namespace Util
             Graphics g = Graphics.FromImage(image);
             g.DrawImage(tmp, 0, 0, ImageFactory.ImageSize.Width, ImageFactory.ImageSize.Height);
             g.Save();
+            g.Dispose();
+            tmp.Dispose();
             return image;
 		}
 

@@ -100,7 +100,9 @@ namespace Util
                 {
                     mBitmap.Dispose();
                 }
-                mBitmap = FromByteArray(value);
+                // Data written while GlobalSerializeAsURIFlag was set, or with no bitmap, is empty
+                // and reads back as no bitmap.
+                mBitmap = value != null && value.Length == 0 ? null : FromByteArray(value);
             }
         }
 
