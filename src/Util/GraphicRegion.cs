@@ -97,6 +97,10 @@ namespace Util
             if (!this.FillMode.Equals(castInst.FillMode))
                 return false;
 
+            // without path data on either side, they are equal only if neither has any
+            if (this.PathData == null || castInst.PathData == null)
+                return this.PathData == castInst.PathData;
+
             // return false if the points arrays are different
             if (!CollectionComparer.ContentsEqual(this.PathData.Points, castInst.PathData.Points))
                 return false;
@@ -115,9 +119,12 @@ namespace Util
         /// <returns>The hash code for this instance.</returns>
         public override int GetHashCode()
         {
-            if (pathData != null)
-                return pathData.GetHashCode();
-            return 0;
+            // built from the points, as Equals compares them, so equal instances hash alike
+            int hash = 0;
+            if (pathData != null && pathData.Points != null)
+                foreach (PointF point in pathData.Points)
+                    hash = hash * 31 + point.GetHashCode();
+            return hash;
         }
     }
 
@@ -140,8 +147,9 @@ namespace Util
         // factor for scaling unit coordinates to pixel coords
         private const float ScaleFactor = 1000F;
 
-        // graphicsPath describing the region
-        [XmlElement(typeof(XmlSerializableGraphicsPath))]
+        // graphicsPath describing the region; GraphicsPath is sealed, so it is serialized
+        // through SerializableGraphicsPath
+        [XmlIgnore]
         public System.Drawing.Drawing2D.GraphicsPath GraphicsPath 
         {
             get { return graphicsPath; }
@@ -152,6 +160,13 @@ namespace Util
             }
         }
         public System.Drawing.Drawing2D.GraphicsPath graphicsPath = null;
+
+        [XmlElement("GraphicsPath")]
+        public XmlSerializableGraphicsPath SerializableGraphicsPath
+        {
+            get { return graphicsPath == null ? null : (XmlSerializableGraphicsPath) graphicsPath; }
+            set { GraphicsPath = value; }
+        }
 
         // graphicsPath describing the region scaled to pixel coords
         private GraphicsPath scaledGraphicsPath = null;
@@ -252,6 +267,7 @@ namespace Util
 
             // determine the new area
             float endArea = GetArea(region, scaleUp);
+            region.Dispose();
 
             return endArea / startArea;
         }
