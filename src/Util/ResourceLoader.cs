@@ -225,6 +225,7 @@ namespace Util
 								// that stream kept open, and the stream is disposed when this
 								// block ends.
 								ret = new Bitmap(extractingBitmap) ;
+								extractingBitmap.Dispose() ;
 								break ;
 							}
 							case FileType.ICON:
@@ -233,6 +234,7 @@ namespace Util
 								// Copied for the same reason as the bitmap, so the icon outlives
 								// the disposed stream.
 								ret = new Icon(extractingIcon, extractingIcon.Size) ;
+								extractingIcon.Dispose() ;
 								break;
 							}
 							case FileType.TEXT:

@@ -58,9 +58,10 @@ namespace Util
         /// </example>
         public void ToFile(string path)
         {
-            FileStream fs = File.Create(path);
-            fs.Write(mFileData, 0, mFileData.Length);
-            fs.Close();
+            using (FileStream fs = File.Create(path))
+            {
+                fs.Write(mFileData, 0, mFileData.Length);
+            }
         }
 
         /// <summary>

@@ -48,6 +48,11 @@ namespace Util
       }
       set
       {
+        // The previous wrapper is freed before it is replaced, as in SetBitmap.
+        if (mBitmap != null)
+        {
+          mBitmap.Dispose();
+        }
         mBitmap = SerializableBitmap.FromBase64String(value);
       }
     }
@@ -199,7 +204,7 @@ namespace Util
     }
 
     /// <summary>
-    /// makes a deep copy of the image, timestamp and markups...
+    /// makes a deep copy of the image, timestamp, component id and markups...
     /// </summary>
     public SnapShot Clone()
     {
@@ -213,6 +218,7 @@ namespace Util
         nb=new System.Drawing.Bitmap(nb);
 
       newfe=new SnapShot(nb, TimeStamp, IsMarkable);
+      newfe.ComponentID=this.ComponentID;
       // Markups are copied by encoding and decoding rather than by assigning the same MarkupData
       // reference. IsMarkable is passed through the constructor because XML leaves it out.
       newfe.EventMarkupBase64=this.EventMarkupBase64;
@@ -364,6 +370,7 @@ namespace Util
       this.PrimitiveMarkupBase64 = snap.PrimitiveMarkupBase64;
       this.TimeStamp = snap.TimeStamp;
       this.ComponentID = snap.ComponentID;
+      snap.Dispose();
     }
 
     public override string ToString()

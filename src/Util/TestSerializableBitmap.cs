@@ -74,7 +74,7 @@ namespace Util
             Console.WriteLine("Writing deserialized image to " + outputFilename);
             deserializedBitmap.ToBitmap().Save(filename + ".bmp");
 
-            string containedFilename = "contained_" + filename;
+            string containedFilename = Path.Combine(Path.GetDirectoryName(filename), "contained_" + Path.GetFileName(filename));
             TextWriter containedWriter = new StreamWriter(containedFilename);
             
             BitmapContainer container = new BitmapContainer();
@@ -90,6 +90,7 @@ namespace Util
             catch (Exception ex)
             {
                 Console.WriteLine(ex.ToString());
+                throw;
             }
             finally
             {
@@ -110,6 +111,7 @@ namespace Util
             catch (Exception ex)
             {
                 Console.WriteLine(ex.ToString());
+                throw;
             }
             finally
             {
