@@ -27,6 +27,7 @@ namespace Foundation.Tests
             for (int i = 0; i < 4; i++) q.Enqueue(i);
             WaitFor(() => seen.Count == 4);
             q.Dispose();
+            q.Dispose();
 
             Assert.Equal(new object[] { 0, 1, 2, 3 }, seen.ToArray());
             Assert.Equal("ActiveQueue: order", threadName);

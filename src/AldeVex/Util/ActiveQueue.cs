@@ -107,6 +107,10 @@ namespace AldeVex.Util
         #region IDisposable Members
 
         public void Dispose () {
+            // A second Dispose finds the thread reference already cleared and does nothing.
+            if (null == this.mDequeingThread)
+                return;
+
             // Items still pending are discarded rather than handed to handlers.
             this.mBlockingQueue.Clear ();
 
