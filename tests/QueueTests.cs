@@ -65,6 +65,27 @@ namespace Foundation.Tests
         }
 
         [Fact]
+        public void ReleaseWakesEveryBlockedDequeue()
+        {
+            BlockingQueue queue = new BlockingQueue();
+            int back = 0;
+            Thread[] waiters = new Thread[2];
+            for (int i = 0; i < waiters.Length; i++)
+            {
+                waiters[i] = new Thread(() => { queue.Dequeue(); Interlocked.Increment(ref back); }) { IsBackground = true };
+                waiters[i].Start();
+            }
+            Func<bool> blocked = () => Array.TrueForAll(waiters, t => (t.ThreadState & ThreadState.WaitSleepJoin) != 0);
+            WaitFor(blocked);
+            Thread.Sleep(200);
+            WaitFor(blocked);
+
+            queue.Release();
+            WaitFor(() => back == 2);
+            Assert.Equal(2, back);
+        }
+
+        [Fact]
         public void SurrogateHandsEventToItsQueueThread()
         {
             Surrogate surrogate = new Surrogate("handoff");

@@ -13,6 +13,7 @@ namespace AldeVex.Util
 	{
 		private AutoResetEvent mWaitForData = new AutoResetEvent( true );
 		private bool mRelease = false;
+		private int mWaiters = 0;
 
         public BlockingQueue() : base()
 		{
@@ -52,6 +53,7 @@ namespace AldeVex.Util
                 // may be available
 				if( result == null )
 				{
+					Interlocked.Increment( ref mWaiters );
 					if( maxWait == int.MaxValue )
 					{
 						mWaitForData.WaitOne();
@@ -61,6 +63,7 @@ namespace AldeVex.Util
 						// If we timeout or are released, fall through and return null
 						if( !mWaitForData.WaitOne( maxWait, false ) )
 						{
+							Interlocked.Decrement( ref mWaiters );
 							break; // leave while loop
 						}
 					}
@@ -68,9 +71,15 @@ namespace AldeVex.Util
 					// We were release()ed
 					lock( SyncRoot )
 					{
+						bool othersWaiting = Interlocked.Decrement( ref mWaiters ) > 0;
 						if( mRelease )
 						{
-							mRelease = false;
+							// The event wakes one waiter: it hands the release on to the next one
+							// still waiting, and the last one clears the flag
+							if( othersWaiting )
+								mWaitForData.Set();
+							else
+								mRelease = false;
 							break;
 						}
 					}
