@@ -57,6 +57,28 @@ namespace Foundation.Tests
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
+        public void ARunLongerThanTheTickIsNotQueuedAgain(bool dedicated)
+        {
+            TimeSpan tick = TimeSpan.FromMilliseconds(20);
+            Scheduler scheduler = dedicated ? new DedicatedScheduler(SystemLog.Trace(), tick) : new Scheduler(SystemLog.Trace(), tick);
+            int runs = 0;
+            try
+            {
+                scheduler.Schedule(Every("once", RecurringRelativeSchedule.RecurrenceType.OccurOnce, (s, e) => { Interlocked.Increment(ref runs); Thread.Sleep(300); }));
+                DateTime end = DateTime.Now.AddSeconds(5);
+                while (runs == 0 && DateTime.Now < end) Thread.Sleep(10);
+                Thread.Sleep(700);
+                Assert.Equal(1, runs);
+            }
+            finally
+            {
+                scheduler.Dispose();
+            }
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
         public void SuspendStopsTheTasksUntilResume(bool dedicated)
         {
             TimeSpan tick = TimeSpan.FromMilliseconds(100);

@@ -250,10 +250,11 @@ namespace Util
 					foreach(ScheduledTask scheduled in (ArrayList)mSchedule.Clone()) {
 						// Position is 1-based and only used in log lines.
 						i++;
-						// A due task stays due until its run reschedules it, so a run longer than
-						// the period can be queued again on later ticks.
-						if(now >= scheduled.RecurringRelativeSchedule.NextOccurence) {
+						// A due task stays due until its run reschedules it, so a task already
+						// queued or running is not queued again until that run completes.
+						if(now >= scheduled.RecurringRelativeSchedule.NextOccurence && scheduled.HasCompleted) {
 							log.Debug(string.Format("Start task#:[{0}/{1}] - {2}", i, TaskCount, scheduled.Task.Name));
+							scheduled.NotifyStarting();
 							mTaskExecutor.Enqueue(new ExecuteScheduledTask(i, now, scheduled));
 						}
 					}
@@ -290,8 +291,11 @@ namespace Util
 						ex.ToString());
 				}
 				finally {
-					// no matter what happens, we need to reschedule:
-					t.TaskToExecute.RecurringRelativeSchedule.RescheduleFrom(t.SignalTime);
+					// no matter what happens, we need to reschedule, from the time the run
+					// completed; under the lock, so a tick sees the task either running or rescheduled:
+					lock(mSchedule.SyncRoot) {
+						t.TaskToExecute.NotifyComplete();
+					}
 				}
 			}
 			else
