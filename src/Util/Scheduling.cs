@@ -49,8 +49,9 @@ namespace Util
 		
 	    public void ExecuteNow() {
 	        // The handler receives the data source's Sender, which is this task's own Sender
-	        // unless another source was given.
-	        Execute(mTaskDataSource.Sender, new TaskEventArgs(this));
+	        // unless another source was given. With no handler there is nothing to run.
+	        if (Execute != null)
+	            Execute(mTaskDataSource.Sender, new TaskEventArgs(this));
 	    }
 		
 		public Task(string name) {
