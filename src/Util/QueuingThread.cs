@@ -583,7 +583,7 @@ namespace Util
 
 		/// <summary>
 		/// Implements the recommended dispose pattern, overridable.
-		/// By default, it calls ShutdownProcessing (true).
+		/// By default, it calls ShutdownProcessing (true) and closes its wait handles.
 		/// </summary>
 		/// <param name="disposing">True if it's an intentional close, in which case managed and unmanaged objects should be
 		/// deleted.  If it's not an intentional close, only unmanaged objects should be deleted.</param>
@@ -595,6 +595,8 @@ namespace Util
 				{
 					// Get rid of managed resources.
 					ShutdownProcessing (true);
+					mEventStartupThread.Close ();
+					mEventNewCommand.Close ();
 				}
 				
 				// Get rid of unmanaged resources.  (nothing here)
