@@ -286,9 +286,6 @@ namespace Util {
 		/// </summary>
 		public TimeSpan ElapsedTime
 		{
-			// If the last attempt neither succeeded nor ran out of time but stopped on the retry
-			// count, operationFinished is not updated and keeps its earlier value, so this can be
-			// stale or negative.
 			get { return operationFinished-operationStarted ; }
 		}
 
@@ -358,6 +355,8 @@ namespace Util {
 				// currentRetry 0, 1 and 2.
 				currentRetry++;
 			}while (this.maxRetries == 0 || this.currentRetry < this.maxRetries);
+			// Every way out of the loop comes here, the retry count too.
+			this.operationFinished = DateTime.UtcNow;
 		}
 
 		public static object Execute( int retries, TimeSpan retryDelay, object input, params AtomicOperation [] operations )
