@@ -1,4 +1,6 @@
 using System;
+using System.Reflection;
+using log4net;
 namespace AldeVex.Util
 {
 	/// <summary>
@@ -6,6 +8,7 @@ namespace AldeVex.Util
 	/// </summary>
 	public class Surrogate : IDisposable
 	{
+		private static readonly ILog mLog = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 		private string              name;
 		public class EventState
 		{
@@ -99,11 +102,12 @@ namespace AldeVex.Util
 		}
 
 		/// <summary>
-		/// Exceptions reported by the queue are ignored.
+		/// Exceptions reported by the queue, such as one thrown by a HandoffHandler subscriber, are logged.
 		/// </summary>
 		private void handoffQueue_DequeueException(ActiveQueue source, Exception e)
 		{
 			// Exception dequeued from handoff queue, unlikely to happen
+			mLog.Error("Surrogate " + name + ": handing off an event failed", e);
 		}
 
 		private void handoffQueue_ThresholdExceeded(ActiveQueue source, int size)
