@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Drawing;
 using System.IO;
+using System.Threading;
 using AldeVex.Util;
 using Util;
 using Util.IO;
@@ -27,8 +28,27 @@ namespace Foundation.Tests
         public string Note;
     }
 
+    public class FirstUse { public string Name = "n"; }
+
     public class SerializationTests
     {
+        [Fact]
+        public void TypeFirstSerializedOnSeveralThreadsAtOnce()
+        {
+            ManualResetEvent go = new ManualResetEvent(false);
+            string[] xml = new string[4];
+            Thread[] threads = new Thread[xml.Length];
+            for (int i = 0; i < threads.Length; i++)
+            {
+                int n = i;
+                threads[n] = new Thread(() => { go.WaitOne(); try { xml[n] = XmlSerializationHelper.SerializeObject(new FirstUse()); } catch (Exception e) { xml[n] = e.Message; } });
+                threads[n].Start();
+            }
+            go.Set();
+            foreach (Thread t in threads) t.Join();
+            Assert.All(xml, x => Assert.Contains("<Name>n</Name>", x));
+        }
+
         [Fact]
         public void XmlWrappersRoundTripAsMembers()
         {

@@ -16,8 +16,8 @@ namespace Util.IO
         
         /// <summary>
         /// Keyed by assembly-qualified name so same-named types from different assemblies get
-        /// separate serializers. Access is not locked, so concurrent first use of a type can race
-        /// on Add and throw a duplicate-key error.
+        /// separate serializers. Access is locked on the list, so concurrent first use of a type
+        /// makes one serializer.
         /// </summary>
         private static System.Collections.IDictionary xmlSerializers = new System.Collections.SortedList();
 
@@ -25,15 +25,18 @@ namespace Util.IO
 		{
             if (CacheXmlSerializers)
             {
-                XmlSerializer s = (XmlSerializer)xmlSerializers[type.AssemblyQualifiedName];
-                if (s == null)
+                lock (xmlSerializers.SyncRoot)
                 {
-                    // Each new XmlSerializer(Type) generates code, so reusing one instance per
-                    // type avoids repeating that cost on every call.
-                    s = new XmlSerializer(type);
-                    xmlSerializers.Add(type.AssemblyQualifiedName, s);
+                    XmlSerializer s = (XmlSerializer)xmlSerializers[type.AssemblyQualifiedName];
+                    if (s == null)
+                    {
+                        // Each new XmlSerializer(Type) generates code, so reusing one instance per
+                        // type avoids repeating that cost on every call.
+                        s = new XmlSerializer(type);
+                        xmlSerializers.Add(type.AssemblyQualifiedName, s);
+                    }
+                    return s;
                 }
-                return s;
             }
             else
                 return new XmlSerializer(type);
