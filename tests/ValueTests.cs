@@ -73,6 +73,8 @@ namespace Foundation.Tests
             Assert.False(Helper.IsEqual(1.0, 1.0 + 1e-6));
             Assert.True(Helper.IsEqual(new[] { new[] { 1.0, 2 } }, new[] { new[] { 1.0, 2 + 1e-8 } }));
             Assert.False(Helper.IsEqual(new double[,] { { 1, 2 }, { 3, 4 } }, new double[,] { { 1, 2 }, { 3, 4.1 } }));
+            Assert.True(Helper.IsEqual(new object[] { 1, null }, new object[] { 1, null }));
+            Assert.False(Helper.IsEqual(new object[] { null }, new object[] { 1 }));
 
             Assert.Equal("file.txt", Helper.AddExtension("file", ".txt"));
             Assert.Equal("file.dat", Helper.AddExtension("file.dat", ".txt"));

@@ -256,7 +256,7 @@ namespace AldeVex.Util
 
             for (int i = 0; i < a1.Length; i++)
             {
-                if (!a1.GetValue(i).Equals(a2.GetValue(i)))
+                if (!ObjectEquals(a1.GetValue(i), a2.GetValue(i)))
                     return false;
             }
 
