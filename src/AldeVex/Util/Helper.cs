@@ -233,10 +233,13 @@ namespace AldeVex.Util
 			// v1 typecast assumes that the size of v2 is also of this type
 			if (null == v1 || null == v2 || v1.Count != v2.Count) return false;
 
+            // Each item of v1 takes one equal item out of a copy of v2, so repeats count too.
+            ArrayList rest = new ArrayList(v2);
             for (int i = 0; i < v1.Count; i++)
             {
-                if (!v1.Contains(v2[i]) || !v2.Contains(v1[i]))
+                if (!rest.Contains(v1[i]))
                     return false;
+                rest.Remove(v1[i]);
             }
 
 			return true;
