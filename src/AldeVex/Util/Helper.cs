@@ -367,7 +367,7 @@ namespace AldeVex.Util
             IList retval = (IList)new ArrayList();
             foreach (object current in list)
             {
-                if (!object.Equals(last, current))
+                if (retval.Count == 0 || !object.Equals(last, current))
                 {
                     retval.Add(current);
                     last = current;
