@@ -46,9 +46,11 @@ namespace AldeVex.Util
 			}
 			else 
 			{
+				// Each lhs item takes its match out of a copy of rhs, so repeats count too.
+				ArrayList rest = new ArrayList(rhs);
 				foreach (object o in lhs) 
 				{
-					if (!Contains(o, rhs)) 
+					if (!Contains(o, rest)) 
 					{
 						flag = false;
 						break;
@@ -60,7 +62,7 @@ namespace AldeVex.Util
 		}
 
 		//-----------------------------------------------------------------
-		private static bool Contains(object lhsItem, ICollection rhs) 
+		private static bool Contains(object lhsItem, IList rhs) 
 		{
 			bool flag = false;
 			foreach (object o in rhs) 
@@ -68,6 +70,7 @@ namespace AldeVex.Util
 				if (AreEqual(lhsItem, o)) 
 				{
 					flag = true;
+					rhs.Remove(o);
 					break;
 				}
 			}
