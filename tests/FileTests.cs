@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -37,7 +36,7 @@ namespace Foundation.Tests
         /// <summary>A launcher tool that ends with 0 when the items file it is given reads back as "Zo\u00eb".</summary>
         public class ReadItemTool : AldeVex.Tools.CommandLineAppBase
         {
-            public ReadItemTool() : base("readitem") { }
+            public ReadItemTool() : base("read") { }
 
             public override int Run(string[] args)
             {
@@ -77,24 +76,10 @@ namespace Foundation.Tests
             string path = Path.Combine(dir, "items.xml");
             using (XmlSerializableObjectWriter w = new XmlSerializableObjectWriter(typeof(Item), path, false))
                 w.Write(new Item { Name = "Zo\u00eb" });
-            // The default encoding follows the locale, so the file is read in a launcher run under LANG=C.
-            string bin = Path.GetDirectoryName(new Uri(typeof(XmlSerializableObjectReader).Assembly.CodeBase).LocalPath);
-            foreach (string file in Directory.GetFiles(bin, "*.dll"))
-                File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
-            File.Copy(Path.Combine(bin, "Foundation.exe"), Path.Combine(dir, "Foundation.exe"));
-            File.WriteAllText(Path.Combine(dir, "Foundation.exe.config"),
-                "<configuration><configSections><section name='AppsFactory' type='AldeVex.Configuration.XmlSerializerSectionHandler, Foundation'/></configSections>"
-                + "<AppsFactory type='AldeVex.Tools.AppsFactory, Foundation'><Apps><AppFactory><AppName>readitem</AppName>"
-                + "<TypeString>Foundation.Tests.FileTests+ReadItemTool, Foundation.Tests</TypeString></AppFactory></Apps></AppsFactory></configuration>");
-            ProcessStartInfo psi = new ProcessStartInfo("mono", "Foundation.exe readitem items.xml");
-            psi.WorkingDirectory = dir;
-            psi.UseShellExecute = false;
-            psi.EnvironmentVariables["LANG"] = psi.EnvironmentVariables["LC_ALL"] = "C";
-            using (Process p = Process.Start(psi))
-            {
-                p.WaitForExit();
-                Assert.Equal(0, p.ExitCode);
-            }
+            // The default encoding follows the locale, so the file is read in a launcher run in the C locale.
+            int code;
+            LauncherTests.Launch(out code, "read", path);
+            Assert.Equal(0, code);
         }
 
         [Fact]

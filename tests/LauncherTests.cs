@@ -34,8 +34,8 @@ namespace Foundation.Tests
 
 	public class LauncherTests
 	{
-		/// <summary>Runs Foundation.exe with a config of its own that lists the greet tool.</summary>
-		private static string Launch(out int exitCode, params string[] args)
+		/// <summary>Runs Foundation.exe, in the C locale, with a config of its own that lists the greet and read tools.</summary>
+		internal static string Launch(out int exitCode, params string[] args)
 		{
 			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
 			Directory.CreateDirectory(dir);
@@ -49,11 +49,13 @@ namespace Foundation.Tests
 				File.WriteAllText(Path.Combine(dir, "Foundation.exe.config"),
 					"<configuration><configSections><section name='AppsFactory' type='AldeVex.Configuration.XmlSerializerSectionHandler, Foundation'/></configSections>"
 					+ "<AppsFactory type='AldeVex.Tools.AppsFactory, Foundation'><Apps><AppFactory><AppName>greet</AppName><Description>greets someone</Description>"
-					+ "<TypeString>Foundation.Tests.GreetTool, Foundation.Tests</TypeString></AppFactory></Apps></AppsFactory></configuration>");
+					+ "<TypeString>Foundation.Tests.GreetTool, Foundation.Tests</TypeString></AppFactory>"
+					+ "<AppFactory><AppName>read</AppName><TypeString>Foundation.Tests.FileTests+ReadItemTool, Foundation.Tests</TypeString></AppFactory></Apps></AppsFactory></configuration>");
 				ProcessStartInfo psi = new ProcessStartInfo("mono", "Foundation.exe " + string.Join(" ", args));
 				psi.WorkingDirectory = dir;
 				psi.UseShellExecute = false;
 				psi.RedirectStandardOutput = true;
+				psi.EnvironmentVariables["LANG"] = psi.EnvironmentVariables["LC_ALL"] = "C";
 				using (Process p = Process.Start(psi))
 				{
 					string output = p.StandardOutput.ReadToEnd();
