@@ -21,7 +21,7 @@ namespace AldeVex.Configuration
 
 			string typename = (string)nav.Evaluate ("string(@type)");
 			if (typename.Length == 0)
-				throw new Exception ("Could not find " + typename + " in configuration");
+				throw new Exception ("Could not find the type of " + section.Name + " in configuration");
 			
 			XmlNodeReader reader = new XmlNodeReader (section);
 			try

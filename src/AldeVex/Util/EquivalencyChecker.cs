@@ -62,6 +62,7 @@ namespace AldeVex.Util
 		}
 
 		//-----------------------------------------------------------------
+		// Takes the item that matches out of rhs, so it matches only once.
 		private static bool Contains(object lhsItem, IList rhs) 
 		{
 			bool flag = false;
