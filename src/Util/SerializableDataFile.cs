@@ -75,10 +75,11 @@ namespace Util
         /// </example>
         public void FromFile(string path)
         {
-            FileStream fs = File.OpenRead(path);
-            mFileData = new byte[fs.Length];
-            fs.Read(mFileData, 0, (int)fs.Length);
-            fs.Close();
+            using (FileStream fs = File.OpenRead(path))
+            {
+                mFileData = new byte[fs.Length];
+                fs.Read(mFileData, 0, (int)fs.Length);
+            }
         }
 
         /// <summary>
