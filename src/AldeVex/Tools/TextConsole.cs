@@ -436,7 +436,7 @@ namespace AldeVex.Tools
             if (DialogResult.OK == saveFileDialog1.ShowDialog(this)) {
                 // OpenFile creates or overwrites the chosen file. The using block closes it even
                 // if the write throws.
-                using (System.IO.Stream s = (System.IO.Stream) saveFileDialog1.OpenFile()) {
+                using (System.IO.Stream s = saveFileDialog1.OpenFile()) {
                     SaveText(s);
                 }
             }
