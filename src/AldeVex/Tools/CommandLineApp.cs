@@ -164,8 +164,7 @@ namespace AldeVex.Tools {
 
       try {
         // The tool's own arguments exclude its name.
-        string[] argsMinuAppName = RemoveFromFront(args, 1);
-        return app.Run(argsMinuAppName);
+        return app.Run(RemoveFromFront(args, 1));
       } catch (UsageException ue) {
         writer.WriteLine("Expected at least {0} arguments.", ue.ExpectedMinNumberOfParameters);
         ShowUsage(app);
