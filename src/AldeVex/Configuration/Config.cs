@@ -390,8 +390,7 @@ namespace AldeVex.Configuration
 		{
 			try
 			{
-				object config = ConfigurationSettings.GetConfig(configType.Name);
-				return (Config)config;
+				return (Config)ConfigurationSettings.GetConfig(configType.Name);
 			}
 			catch(Exception e)
 			{
