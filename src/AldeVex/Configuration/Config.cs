@@ -100,18 +100,18 @@ namespace AldeVex.Configuration
 
 			if (File.Exists (loadConfig))
 			{
-				XmlDocument x = new XmlDocument();
-				x.XmlResolver = null;
-				x.Load(loadConfig);
-				XmlNode tmp = x.SelectSingleNode("//configuration/appSettings");
+				XmlDocument doc = new XmlDocument();
+				doc.XmlResolver = null;
+				doc.Load(loadConfig);
+				XmlNode appSettings = doc.SelectSingleNode("//configuration/appSettings");
 
-				if (tmp!=null)
+				if (appSettings!=null)
 				{
 					XmlNode n = null;
-					if (tmp.HasChildNodes)
-					{		for (int i=0; i<tmp.ChildNodes.Count; i++)
+					if (appSettings.HasChildNodes)
+					{		for (int i=0; i<appSettings.ChildNodes.Count; i++)
 						{
-							n = tmp.ChildNodes[i];
+							n = appSettings.ChildNodes[i];
 							if (n.Name.Equals("add"))
 							{
 								string key = n.Attributes["key"].Value;
