@@ -308,14 +308,14 @@ namespace AldeVex.Configuration
 
 		private string SerializeObject(object obj, Type objType)
 		{
-			StringBuilder outDog = new StringBuilder();
+			StringBuilder xml = new StringBuilder();
 
 			XmlSerializer xSeri = new XmlSerializer(objType);
-			StringWriter sWriter = new StringWriter(outDog);
+			StringWriter sWriter = new StringWriter(xml);
 
 			xSeri.Serialize (sWriter,obj);
 		
-			return outDog.ToString();
+			return xml.ToString();
 		}
 	}
 }
