@@ -57,8 +57,8 @@ namespace AldeVex
 			// disposed becomes true only if both releases succeed, so after a caught failure a
 			// later Dispose or the finalizer runs both releases again; overrides must tolerate
 			// being called more than once.
-			bool successFlag = true;
-			bool unmanagedSuccessFlag = true;
+			bool managedReleased = true;
+			bool unmanagedReleased = true;
 			// If disposing equals true, dispose all managed and unmanaged resources.
 			if(disposing)
 			{
@@ -69,7 +69,7 @@ namespace AldeVex
 				}
 				catch (Exception ex)
 				{
-					successFlag = false;
+					managedReleased = false;
 					Trace.WriteLine(ex,GetType().Name+".ReleaseManagedResources");
 				}
 			}
@@ -82,11 +82,11 @@ namespace AldeVex
 			}
 			catch (Exception ex)
 			{
-				unmanagedSuccessFlag = false;
+				unmanagedReleased = false;
 				Trace.WriteLine(ex,GetType().Name+".ReleaseUnmanagedResources");
 			}
 			// Set disposed to true
-			disposed = successFlag && unmanagedSuccessFlag;
+			disposed = managedReleased && unmanagedReleased;
 		}
 		#endregion
 
