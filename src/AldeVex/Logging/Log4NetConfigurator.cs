@@ -13,9 +13,7 @@ namespace AldeVex.Logging {
     public static Hierarchy GetHierarchy() {
       // The cast assumes the default repository is a Hierarchy, which holds for log4net's default
       // configuration and throws otherwise.
-      Hierarchy hierarchy = (Hierarchy) LogManager.GetLoggerRepository();
-
-      return hierarchy;
+      return (Hierarchy) LogManager.GetLoggerRepository();
     }
 
     public static Logger GetLogger(string name) {
