@@ -36,7 +36,7 @@ namespace Foundation.Tests
 
         public void Dispose() { Directory.Delete(mDir, true); }
 
-        // J13: the key provider comes from CryptoFactoryConfig loaded from a file, the scheme from the
+        // The key provider comes from CryptoFactoryConfig loaded from a file, the scheme from the
         // EncryptedData file's CryptoSchemeTypeString; no key gives KeyUnavailableException.
         [Fact]
         public void EncryptedFile_ConfiguredProviderAndFileScheme_MissingKeyThrows()
@@ -72,7 +72,6 @@ namespace Foundation.Tests
             }
         }
 
-        // J14
         [Fact]
         public void InstallationKey_GeneratedKeyValidates_AlteredKeyRefused()
         {
@@ -89,7 +88,6 @@ namespace Foundation.Tests
             Assert.False(InstallationKey.Validate("zz" + key.Substring(2)));
         }
 
-        // J15
         [Fact]
         public void DataEncryption_PassesThroughWhenOffAndHashes()
         {
@@ -102,7 +100,7 @@ namespace Foundation.Tests
             Assert.Equal("Pässw0rd", DataEncryption.UnHashSystemPassword(hashed));
         }
 
-        // J15 slips: keys between two legal sizes were not padded (17-23 chars threw for TripleDES),
+        // Keys between two legal sizes were not padded (17-23 chars threw for TripleDES),
         // keys with non-ASCII characters had more bytes than a legal size,
         // and EncryptionType set by the caller was ignored.
         [Fact]
@@ -150,7 +148,6 @@ namespace Foundation.Tests
             return file;
         }
 
-        // J16
         [Fact]
         public void SignedConfiguration_Parse_GivesSettingsAndType()
         {
