@@ -110,8 +110,7 @@ namespace AldeVex.Util
             byte[] encryptedBytes = br.ReadBytes((int)fs.Length);
             br.Close();
             fs.Close();
-            string decryptedBytes = DecryptConfig(encryptedBytes);
-            return decryptedBytes;
+            return DecryptConfig(encryptedBytes);
         }
 
 
@@ -191,12 +190,11 @@ namespace AldeVex.Util
 
         private static bool Validate(string hashText, string hashMatch)
         {
-            string input = hashText;
             HashAlgorithm hasher = new SHA1CryptoServiceProvider();
             UTF8Encoding enc = new UTF8Encoding();
-            int len = enc.GetByteCount(input.ToCharArray(), 0, input.Length);
+            int len = enc.GetByteCount(hashText.ToCharArray(), 0, hashText.Length);
             byte[] inputBytes = new byte[len];
-            enc.GetBytes(input, 0, input.Length, inputBytes, 0);
+            enc.GetBytes(hashText, 0, hashText.Length, inputBytes, 0);
             
             byte[] hashedBytes = hasher.ComputeHash(inputBytes);
             string hashedText = System.Convert.ToBase64String(hashedBytes, 0, hashedBytes.Length);
