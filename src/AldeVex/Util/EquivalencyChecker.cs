@@ -13,36 +13,36 @@ namespace AldeVex.Util
 		//-----------------------------------------------------------------
 		public static bool AreEqual(object lhs, object rhs) 
 		{
-			bool flag = false;
+			bool equal = false;
 
 			if (lhs == rhs) 
 			{
-				flag = true;
+				equal = true;
 			} 
 			else if (lhs is ICollection && rhs is ICollection) 
 			{
-				flag = AreEqual((ICollection)lhs, (ICollection)rhs);
+				equal = AreEqual((ICollection)lhs, (ICollection)rhs);
 			}
 			else if (lhs is ICollection ^ rhs is ICollection) 
 			{
-				flag = false;
+				equal = false;
 			}
 			else if (lhs != null && rhs != null) 
 			{
-				flag = lhs.Equals(rhs);
+				equal = lhs.Equals(rhs);
 			}
 
 
-			return flag;
+			return equal;
 		}
 
 		//-----------------------------------------------------------------
 		private static bool AreEqual(ICollection lhs, ICollection rhs) 
 		{
-			bool flag = true;
+			bool equal = true;
 			if (lhs.Count != rhs.Count) 
 			{
-				flag = false;
+				equal = false;
 			}
 			else 
 			{
@@ -52,12 +52,12 @@ namespace AldeVex.Util
 				{
 					if (!Contains(o, rest)) 
 					{
-						flag = false;
+						equal = false;
 						break;
 					}
 				}
 			}
-			return flag;
+			return equal;
 
 		}
 
@@ -65,17 +65,17 @@ namespace AldeVex.Util
 		// Takes the item that matches out of rhs, so it matches only once.
 		private static bool Contains(object lhsItem, IList rhs) 
 		{
-			bool flag = false;
+			bool found = false;
 			foreach (object o in rhs) 
 			{
 				if (AreEqual(lhsItem, o)) 
 				{
-					flag = true;
+					found = true;
 					rhs.Remove(o);
 					break;
 				}
 			}
-			return flag;
+			return found;
 
 		}
 
