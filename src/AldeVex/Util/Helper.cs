@@ -364,7 +364,7 @@ namespace AldeVex.Util
         public static IList CollapseLinearDuplicates(IList list)
         {
             object last = null;
-            IList retval = (IList)new ArrayList();
+            IList retval = new ArrayList();
             foreach (object current in list)
             {
                 if (retval.Count == 0 || !object.Equals(last, current))
