@@ -62,8 +62,7 @@ namespace AldeVex.Util
         {
             DateTimeFormatInfo dateTimeFormatInfo = new DateTimeFormatInfo();
             dateTimeFormatInfo.FullDateTimePattern = format;
-            DateTime retVal = DateTime.ParseExact(s, "F", dateTimeFormatInfo);
-            return retVal;
+            return DateTime.ParseExact(s, "F", dateTimeFormatInfo);
         }
 
 		

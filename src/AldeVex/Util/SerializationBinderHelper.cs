@@ -55,8 +55,7 @@ namespace AldeVex.Util
 		{
 			string result = null;
 
-			string typeString = fullTypeString;
-			string[] typeAssembly = typeString.Split(new Char[]{','},2);
+			string[] typeAssembly = fullTypeString.Split(new Char[]{','},2);
 			string typeName = typeAssembly.Length > 0 ? typeAssembly[0] : null;
 			if (typeName != null)
 			{

@@ -57,8 +57,7 @@ namespace AldeVex.Util
             {
                 // The trailing Z is a literal, not a zone specifier, so the parsed value is taken
                 // as is. The getter prints any stored value with Z, whatever its Kind.
-                DateTime utc = DateTime.ParseExact(value, FORMAT, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.AdjustToUniversal);
-                this.mDateTime = utc;
+                this.mDateTime = DateTime.ParseExact(value, FORMAT, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.AdjustToUniversal);
             }
         }
 
