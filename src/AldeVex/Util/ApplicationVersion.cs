@@ -64,8 +64,8 @@ namespace AldeVex.Util
 
             if( info == null )
             {
-                Assembly ThisAssembly = Assembly.GetAssembly( targetClassType );
-                string internalVersion = GetInternalVersion(ThisAssembly);
+                Assembly targetAssembly = Assembly.GetAssembly( targetClassType );
+                string internalVersion = GetInternalVersion(targetAssembly);
                 string version = getVersion( prefix );
                 string publishedName = getPublishedName( prefix );
                 Image productImage = getImage( prefix, loadImage );
@@ -109,13 +109,13 @@ namespace AldeVex.Util
         
         private static Image getImage( string key, bool loadImage )
         {
-            Image Image = null;
+            Image image = null;
             if( loadImage )
             {
                 global::Util.ResourceLoader loader = new global::Util.ResourceLoader( typeof( ApplicationVersion ) );
-                Image = loader.GetBitmap( key + "Image" );
+                image = loader.GetBitmap( key + "Image" );
             }
-            return( Image );
+            return( image );
         }
         
         private static string getLegal( string key )
