@@ -40,8 +40,7 @@ namespace SystemInfrastructure
 				var b = Convert.ToByte(c);
 				hashedBytes[count++] = Convert.ToByte(b ^ (byte)r.Next());
 			}
-			string hashedString = Convert.ToBase64String(hashedBytes);
-			return hashedString;
+			return Convert.ToBase64String(hashedBytes);
 		}
 
 		/// <summary>
@@ -86,8 +85,7 @@ namespace SystemInfrastructure
 
 			string enc = new SymmCrypto(EncryptionType).Encrypting(Source, mPassword);
 			
-			int encLength = enc.Length;
-			if (encLength > 0)
+			if (enc.Length > 0)
 				return enc;
 			else
 				return Source;
@@ -102,8 +100,7 @@ namespace SystemInfrastructure
 
 			string dec = new SymmCrypto(EncryptionType).Decrypting(Source, mPassword);
 			
-			int decLength = dec.Length;
-			if (decLength > 0)
+			if (dec.Length > 0)
 				return dec;
 			else
 				return Source;
