@@ -17,13 +17,13 @@ namespace SystemInfrastructure
         /// <returns>Returns a long representing the numeric value in bytes</returns>
         public static long ParseBytes( string s )
         {
-            string[] list = s.Split( ' ' );
+            string[] parts = s.Split( ' ' );
 
             // Convert the string to the numeric value.
-            if( list.Length > 1 )
+            if( parts.Length > 1 )
             {
-                double n      = Convert.ToDouble( list[ 0 ] );
-                string suffix = list[ list.Length-1 ].ToLower();
+                double n      = Convert.ToDouble( parts[ 0 ] );
+                string suffix = parts[ parts.Length-1 ].ToLower();
                 switch( suffix )
                 {
                     case "kb":
