@@ -95,10 +95,10 @@ namespace SystemInfrastructure
 			{
 				Console.WriteLine("{0}",tester.ToString());
 				tester.ProcessFile(rawSource);
-				long cmpressedBytes = FileCompressorTester.GetFileSize(tester.LastOutputFile);
+				long compressedBytes = FileCompressorTester.GetFileSize(tester.LastOutputFile);
 				long uncompressedBytes = FileCompressorTester.GetFileSize(rawSource);
-				double compRatio = (double)cmpressedBytes / (double)uncompressedBytes;
-				double avgKBperSec = cmpressedBytes / (tester.LastProcessTime.TotalSeconds);
+				double compRatio = (double)compressedBytes / (double)uncompressedBytes;
+				double avgKBperSec = compressedBytes / (tester.LastProcessTime.TotalSeconds);
 				Console.WriteLine("{0} complete (took {1}, ratio:{2:0.00}, {3}kb/s)",tester.ToString(),tester.LastProcessTime.ToString(),compRatio*100,avgKBperSec);
 			}
 		}
