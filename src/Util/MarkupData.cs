@@ -61,9 +61,7 @@ namespace Util
 		/// </summary>
 		public Image ToMetafile()
 		{
-			Image bitmap = null;
-			bitmap = CreateMetafileFromStream(ms);
-			return bitmap as Image;
+			return CreateMetafileFromStream(ms);
 		}
 
 		/// <summary>
@@ -71,9 +69,7 @@ namespace Util
 		/// </summary>
 		public Bitmap ToBitmap()
 		{
-			Bitmap bitmap = null;
-			bitmap = CreateBitmapFromStream(ms);
-			return bitmap as Bitmap;
+			return CreateBitmapFromStream(ms);
 		}
 
 		/// <summary>
@@ -81,9 +77,7 @@ namespace Util
 		/// </summary>
 		public Image ToImage(int width,int height)
 		{
-			Image image = null;
-			image = CreateNewMetafileFromStream(ms,width,height);
-			return image;
+			return CreateNewMetafileFromStream(ms,width,height);
 		}
 
 		/// <summary>
@@ -153,8 +147,7 @@ namespace Util
 				throw new ArgumentException("Source string is too short to Base64 decode","data");
 			}
 			MemoryStream stream = FromByteArray(Convert.FromBase64String(data));
-			MarkupData markupData = new MarkupData(stream);
-			return markupData;
+			return new MarkupData(stream);
 		}
 
 		/// <summary>
@@ -169,8 +162,7 @@ namespace Util
 				throw new Exception("Source byte[] is null");
 			}
 			// The stream wraps the given array without copying it and cannot be written to.
-			MemoryStream stream = new MemoryStream(bytes,false);
-			return stream;
+			return new MemoryStream(bytes,false);
 		}
 
 		/// <summary>
@@ -184,8 +176,7 @@ namespace Util
             }
             // GDI+ needs the source stream open for as long as the returned image is in use, so
             // keep this holder undisposed until then.
-            Image decodedBitmap = Image.FromStream(stream);
-            return decodedBitmap;
+            return Image.FromStream(stream);
 		}
 
         /// <summary>
