@@ -79,7 +79,7 @@ namespace Util
 
 		private object GetFile (string name, FileType kindOfFile)
 		{
-			object obj = null;
+			object resource = null;
 
 			SetUICulture();
 	
@@ -87,14 +87,14 @@ namespace Util
 			// same name twice, which would make Hashtable.Add throw.
 			lock(mResourceMap.SyncRoot)
 			{
-				obj = mResourceMap[name];
+				resource = mResourceMap[name];
 
-				if (obj == null)
+				if (resource == null)
 				{
 					//Try to find it in compiled satellite assemblies.
 					try 
 					{
-						obj = ExtractFileFromAssembly (
+						resource = ExtractFileFromAssembly (
 							name,
 							mResourceAssembly.GetSatelliteAssembly (mResourceCulture),
 							kindOfFile);
@@ -105,25 +105,25 @@ namespace Util
 					}
 			
 					//Try to find it in the default assembly.
-					if (obj == null)
+					if (resource == null)
 					{
-						obj = ExtractFileFromAssembly (name,mResourceAssembly, kindOfFile);
+						resource = ExtractFileFromAssembly (name,mResourceAssembly, kindOfFile);
 					}
 
 					// A missing resource is stored as null, so a later call looks it up again and
 					// throws below each time.
-					mResourceMap[name] = obj;
+					mResourceMap[name] = resource;
 				}
 			}
 
-			if (obj == null)
+			if (resource == null)
 			{
 				// Callers get a shared cached object per name; disposing a returned Bitmap or Icon
 				// affects every later caller for that name.
 				throw new ApplicationException ("Could not find resource" + name);	
 			}
 
-			return obj;
+			return resource;
 		}
 
 		public System.Drawing.Bitmap GetBitmap (string name)
