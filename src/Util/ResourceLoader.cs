@@ -128,22 +128,17 @@ namespace Util
 
 		public System.Drawing.Bitmap GetBitmap (string name)
 		{
-			System.Drawing.Bitmap bmp = 
-				(System.Drawing.Bitmap) GetFile(name, FileType.BITMAP);
-			return bmp;
+			return (System.Drawing.Bitmap) GetFile(name, FileType.BITMAP);
 		}
 
 		public System.Drawing.Icon GetIcon (string name)
 		{
-			System.Drawing.Icon ico = 
-				(System.Drawing.Icon) GetFile(name, FileType.ICON);
-			return ico;
+			return (System.Drawing.Icon) GetFile(name, FileType.ICON);
 		}
 
 		public string GetTextFile (string name)
 		{
-			string text = (string)GetFile(name, FileType.TEXT);
-			return text;
+			return (string)GetFile(name, FileType.TEXT);
 		}
 
 		#endregion
