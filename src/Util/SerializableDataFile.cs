@@ -24,8 +24,7 @@ namespace Util
         /// <returns>Base64-encoded string of the file data</returns>
         public string ToBase64String()
         {
-            byte[] data = mFileData;
-            return (Convert.ToBase64String(data));
+            return (Convert.ToBase64String(mFileData));
         }
 
         /// <summary>
@@ -178,8 +177,7 @@ namespace Util
         {
             FileStream fs = File.OpenRead(path);
             mFileData = new byte[fs.Length];
-            int len = (int)fs.Length;
-            fs.Read(mFileData, 0, len);
+            fs.Read(mFileData, 0, (int)fs.Length);
             fs.Close();
         }
 
