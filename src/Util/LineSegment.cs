@@ -60,7 +60,7 @@ namespace Util
 
 		public double GetCenterDistance(Point point)
 		{
-			return GetCenterDistance(new PointF((float)point.X, (float)point.Y));
+			return GetCenterDistance(new PointF(point.X, point.Y));
 		}
 
 		// calculate the minimum distance.
