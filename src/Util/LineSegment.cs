@@ -7,7 +7,7 @@ namespace Util
 	/// <summary>
 	/// Models a single LineSegment.
 	/// </summary>
-	public partial class LineSegment
+	public class LineSegment
 	{
 		private Point   mStartPoint;		 // start point
 		private Point   mEndPoint;           // end point
