@@ -30,24 +30,24 @@ namespace Util
         /// <param name="xml"></param>
         public void ReadXMLString(string xml)
         {
-            ComponentSnapShot _data;
+            ComponentSnapShot snapShot;
             XmlSerializer xs = new XmlSerializer(typeof(ComponentSnapShot));
             System.IO.StringReader reader = new StringReader(xml);
-            _data = (ComponentSnapShot)xs.Deserialize(reader);
+            snapShot = (ComponentSnapShot)xs.Deserialize(reader);
             reader.Close();
-            this.TimeStamp = _data.TimeStamp;
-            this.ComponentID = _data.ComponentID;
-            this.ImageUrl = _data.ImageUrl;
+            this.TimeStamp = snapShot.TimeStamp;
+            this.ComponentID = snapShot.ComponentID;
+            this.ImageUrl = snapShot.ImageUrl;
         }
 
         public override string ToString()
         {
-            string[] tempArray = new string[]{
+            string[] fields = new string[]{
                 ComponentID.ToString(),
                 this.TimeStamp.ToString(),
                 this.ImageUrl                 
             };
-            return string.Join(", ", tempArray);
+            return string.Join(", ", fields);
         }
     }
 }
