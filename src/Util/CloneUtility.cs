@@ -15,11 +15,9 @@ namespace Util
 			XmlSerializer xmlSerializer = new XmlSerializer(obj.GetType());
 			StringWriter swData = new StringWriter();
 			xmlSerializer.Serialize(swData, obj);
-			object dcopy = null;
 			StringReader srData = new StringReader(swData.ToString());
 			swData.Close();
-			dcopy = xmlSerializer.Deserialize(srData);
-			return dcopy;
+			return xmlSerializer.Deserialize(srData);
 		}
 	}
 }
