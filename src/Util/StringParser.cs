@@ -115,20 +115,20 @@ namespace Util
 
         public static string[] ParseSpecificationWithParen(string str)
         {
-            int index;
+            int openIndex;
 
-            index = str.IndexOf('(');
-            if (index < 0)
+            openIndex = str.IndexOf('(');
+            if (openIndex < 0)
                 return null;
 
-            int index2 = str.IndexOf(')');
-            if (index2 < 0)
+            int closeIndex = str.IndexOf(')');
+            if (closeIndex < 0)
                 return null;
 
-            string[] parameters = str.Substring(index + 1, index2 - index - 1).Trim().Length == 0 ? new string[0] : SplitAndTrim(str.Substring(index + 1, index2 - index - 1), new char[] { ',' });
+            string[] parameters = str.Substring(openIndex + 1, closeIndex - openIndex - 1).Trim().Length == 0 ? new string[0] : SplitAndTrim(str.Substring(openIndex + 1, closeIndex - openIndex - 1), new char[] { ',' });
 
             string[] names = new string[parameters.Length + 1];
-            names[0] = str.Substring(0, index).Trim();
+            names[0] = str.Substring(0, openIndex).Trim();
             for (int i = 0; i < parameters.Length; ++i)
                 names[i + 1] = parameters[i];
 
@@ -171,13 +171,13 @@ namespace Util
 
         private static string StripParen(string str, char open, char close)
         {
-            int v1 = str.IndexOf(open);
-            int v2 = str.IndexOf(close);
+            int openIndex = str.IndexOf(open);
+            int closeIndex = str.IndexOf(close);
 
-            if (v1 < 0 || v2 < 0 || v2 < v1)
+            if (openIndex < 0 || closeIndex < 0 || closeIndex < openIndex)
                 throw new ArgumentException("Missing or incorrect parens: " + str);
 
-            return str.Substring(v1 + 1, v2 - v1 - 1);
+            return str.Substring(openIndex + 1, closeIndex - openIndex - 1);
         }
 
         private static int[] GetComponents(string str, string[] keys)
