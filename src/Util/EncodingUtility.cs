@@ -35,8 +35,6 @@ namespace Util
 		#region methods
 		private static Encoding GetEncoding(string propName)
 		{
-			Encoding rtnEncoding = null;
-
 			Type encodingType = typeof(Encoding);
 			// The config value must name a static property of Encoding, such as "UTF8" or "ASCII".
 			// The match is case-sensitive.
@@ -47,9 +45,7 @@ namespace Util
 				throw new ApplicationException(string.Format("Invalid Encoding specified:[{0}]", propName));
 			}
 
-			rtnEncoding = propInfo.GetValue(typeof(Encoding), new object[]{}) as Encoding;
-
-			return rtnEncoding;
+			return propInfo.GetValue(typeof(Encoding), new object[]{}) as Encoding;
 		}
 
 

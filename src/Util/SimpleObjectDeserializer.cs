@@ -169,8 +169,7 @@ namespace Util
           {
             // Spaces in text content between tags are kept. Only spaces inside the tag markers are
             // removed.
-            string tmp =  xml.Substring(0, index) + xml.Substring(index + 1);
-            xml = tmp;
+            xml = xml.Substring(0, index) + xml.Substring(index + 1);
           }
         }
       }

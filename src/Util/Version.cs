@@ -15,9 +15,7 @@ namespace Util
 			{
 				// This is the assembly version of the assembly holding this class, not of the
 				// calling application.
-				System.Version version = Assembly.GetAssembly(typeof(Version)).GetName().Version;
-				
-				return version;
+				return Assembly.GetAssembly(typeof(Version)).GetName().Version;
 			}
 		}
 	}

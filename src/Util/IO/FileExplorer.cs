@@ -269,9 +269,7 @@ namespace Util.IO
 			FileInfo yFile = (FileInfo) y ;
 
 			// sort the file infos according to the File attribute and ascending criteria specified
-			int rc = this.CompareFileInfo(xFile, yFile) ;
-
-			return rc ;
+			return this.CompareFileInfo(xFile, yFile) ;
 		}
 
 
