@@ -107,19 +107,19 @@ namespace Util
 			get
 			{
 				string[] keys;
-				ArrayList array;
+				ArrayList keyList;
 				lock ( SyncRoot )
 				{
 					// This returns a copy of the names, so callers cannot change the registry
 					// through the returned collection.
 					keys = mDictKey.GetValueNames();
-					array = new ArrayList( keys.Length );
+					keyList = new ArrayList( keys.Length );
 					foreach ( string key in keys )
 					{
-						array.Add( key );
+						keyList.Add( key );
 					}
 				}
-				return array;
+				return keyList;
 			}
 		}
 		public ICollection Values
